@@ -17,6 +17,11 @@ namespace PelvaDex
             return Path.GetExtension(sPdf.ToLower()).Equals(".pdf") && new PdfFileInfo(sPdf).IsEncrypted;
         }
 
+        public static bool IsPdfSigned(string sPdf)
+        {
+            throw new System.NotImplementedException("PDF conversions, PDF analyzers and the document viewer (Aspose.Pdf stand-in)");
+        }
+
         /// <summary>
         /// Returns true as soon as one of the first five pages yields non-empty text. Later pages
         /// are looped over but never read. A PDF with no pages, or a non-PDF name, gives false.

@@ -1,6 +1,5 @@
 using CECommon;
 using CECommon.Interfaces;
-using CECommon.LogConnector;
 using CECommon.Settings;
 using System;
 using System.Collections.Generic;

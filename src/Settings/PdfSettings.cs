@@ -64,7 +64,7 @@ namespace PelvaDex.Settings
                 if (PdfExportSettings != null && !PdfExportSettings.IsDefault)
                     return (PdfExportSettings as PdfExportSettings).PdfExportTypeSettings.PdfComplianceFormat;
 
-                return PdfComplianceFormats.None;
+                return PdfComplianceFormats.NONE;
             }
         }
 
