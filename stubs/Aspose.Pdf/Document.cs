@@ -1,5 +1,6 @@
 // Stand-in for Aspose.Pdf's Document, pages and options: the PDF structure (open with password,
 // pages, merge, delete, save) is handed to PDFsharp.
+using ImageMagick;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using System;
@@ -61,6 +62,23 @@ namespace Aspose.Pdf
             Pdf.Save(ms, false);
             ms.Position = 0;
             return PdfReader.Open(ms, PdfDocumentOpenMode.Import);
+        }
+
+        /// <summary>
+        /// The document as it stands now, pages first to last (one-based; every page when 0)
+        /// rendered by ghostscript through Magick.NET at the given resolution.
+        /// </summary>
+        internal MagickImageCollection Render(int dpi, int firstPage = 0, int lastPage = 0)
+        {
+            var ms = new MemoryStream();
+            Pdf.Save(ms, false);
+            var settings = new MagickReadSettings { Density = new Density(dpi), Format = MagickFormat.Pdf };
+            if (firstPage > 0)
+            {
+                settings.FrameIndex = (uint)(firstPage - 1);
+                settings.FrameCount = (uint)(lastPage - firstPage + 1);
+            }
+            return new MagickImageCollection(ms.ToArray(), settings);
         }
 
         public void Save(string outputFileName)
