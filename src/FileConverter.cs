@@ -158,7 +158,7 @@ namespace PelvaDex
                         // When the first of several media is a JPEG, one separation entry is built
                         // per medium (start equals end equals its index). Every page is then
                         // generated as its own child. In all other cases an empty list is passed.
-                        if (doc.Media.Count > 1 && Path.GetExtension(doc.Media[0].FileName).StartsWith("jp", StringComparison.InvariantCultureIgnoreCase))
+                        if (doc.Media.Count > 1 && Path.GetExtension(doc.Media[0].FileName).StartsWith(".jp", StringComparison.InvariantCultureIgnoreCase))
                         {
                             for (int i = 0; i < doc.Media.Count; i++)
                             {
@@ -577,6 +577,7 @@ namespace PelvaDex
                     }
                     File.Copy(srcFile, destFile);
                     destFiles.Add(destFile);
+                    return (destFiles, false);
                 }
                 else
                 {
@@ -1395,13 +1396,17 @@ namespace PelvaDex
                 switch (settings.ConversionFormat)
                 {
                     case Settings.ConversionFormats.NONE:
-                        if (File.Exists(destFile))
-                        {
-                            File.Delete(destFile);
-                        }
                         // NONE moves the file instead of copying it, so the source path no longer
-                        // exists afterwards.
-                        File.Move(srcFile, destFile);
+                        // exists afterwards. When source and target are the same path, the file
+                        // is returned as it is.
+                        if (!destFile.Equals(srcFile))
+                        {
+                            if (File.Exists(destFile))
+                            {
+                                File.Delete(destFile);
+                            }
+                            File.Move(srcFile, destFile);
+                        }
                         dest.Add(destFile);
                         break;
                     case Settings.ConversionFormats.PDF:
@@ -1950,12 +1955,15 @@ namespace PelvaDex
             {
                 if (conv2.ConversionFormat == Settings.ConversionFormats.NONE)
                 {
-                    if (File.Exists(destFile))
+                    // NONE moves the source instead of copying it, unless both are the same path.
+                    if (!destFile.Equals(srcFile))
                     {
-                        File.Delete(destFile);
+                        if (File.Exists(destFile))
+                        {
+                            File.Delete(destFile);
+                        }
+                        File.Move(srcFile, destFile);
                     }
-                    // NONE moves the source instead of copying it.
-                    File.Move(srcFile, destFile);
                     bmp.Add(destFile);
                 }
                 else
@@ -2298,7 +2306,7 @@ namespace PelvaDex
                             dest.AddRange(ConvertHtml(sFileName, Path.ChangeExtension(sFileName, destExt), settings, doc, docProcess));
                             break;
                         case "XML":
-                            if (settings.ActiveSettings.ActiveTypeSettings.XmlUblToImage)
+                            if (settings.ActiveSettings.ActiveTypeSettings?.XmlUblToImage == true)
                             {
                                 dest.AddRange(ConvertXmlUblToImage(sFileName, Path.ChangeExtension(sFileName, destExt), settings, doc, docProcess));
                             }
