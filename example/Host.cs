@@ -67,6 +67,23 @@ namespace Example
             TifSettings.GetCompressionSettings += id => Find<TifCompressionSettings>(id);
             JpegSettings.GetCompressionSettings += id => Find<JpegCompressionSettings>(id);
             PdfSettings.GetPdfExportSettings += id => Find<PdfExportSettings>(id);
+            TypeSettings.AddProfileGlobal += Paste;
+            TypeSettings.ReplaceProfileGlobal += profile => Profiles[Profiles.FindIndex(p => p.Id == profile.Id)] = profile;
+        }
+
+        /// <summary>
+        /// A pasted profile: skipped when its id is known, added under a new id when renaming.
+        /// </summary>
+        private void Paste(SettingsProfile profile, bool rename)
+        {
+            if (rename)
+            {
+                profile.Id = Guid.NewGuid();
+            }
+            if (!Profiles.Any(p => p.Id == profile.Id))
+            {
+                Profiles.Add(profile);
+            }
         }
 
         public ConvertSettings ConvertSettings => Profiles.OfType<ConvertSettings>().First();

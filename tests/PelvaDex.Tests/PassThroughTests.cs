@@ -22,5 +22,40 @@ namespace PelvaDex.Tests
             Assert.Equal("a;b\r\nc;d\r\n", File.ReadAllText(Path.Combine(dir, "data_cco.csv"), Encoding.UTF8));
             Assert.Equal(new[] { png }, TestHost.Convert(conv, png));
         }
+
+        [Fact]
+        public void NoneTargetGivesBackTheInput()
+        {
+            string dir = TestHost.NewFolder();
+            var conv = TestHost.Settings(ConversionFormats.NONE, SupportedFileFormats.PNG, SupportedFileFormats.HTML);
+            foreach (string name in new[] { "pic.png", "page.html" })
+            {
+                string file = Path.Combine(dir, name);
+                File.WriteAllText(file, "content");
+
+                Assert.Equal(new[] { file }, TestHost.Convert(conv, file));
+                Assert.Equal("content", File.ReadAllText(file));
+            }
+        }
+
+        [Fact]
+        public void TextIsReencodedFromItsBomOrLatin1AndKeepsExistingCrLf()
+        {
+            string dir = TestHost.NewFolder();
+            var conv = TestHost.Settings(ConversionFormats.PDF);
+            string utf16 = Path.Combine(dir, "utf16.txt"), latin = Path.Combine(dir, "latin.txt"), mixed = Path.Combine(dir, "mixed.txt");
+            File.WriteAllText(utf16, "één\ntwee", Encoding.Unicode);
+            File.WriteAllBytes(latin, Encoding.GetEncoding("iso-8859-1").GetBytes("café\n"));
+            File.WriteAllText(mixed, "a\r\nb\nc");
+
+            TestHost.Convert(conv, utf16);
+            TestHost.Convert(conv, latin);
+            TestHost.Convert(conv, mixed);
+
+            Assert.Equal("één\r\ntwee", File.ReadAllText(Path.Combine(dir, "utf16_cco.txt"), Encoding.UTF8));
+            Assert.Equal("café\r\n", File.ReadAllText(Path.Combine(dir, "latin_cco.txt"), Encoding.UTF8));
+            Assert.Equal("a\r\nb\nc", File.ReadAllText(Path.Combine(dir, "mixed_cco.txt"), Encoding.UTF8));
+            Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, new BinaryReader(File.OpenRead(Path.Combine(dir, "latin_cco.txt"))).ReadBytes(3));
+        }
     }
 }
