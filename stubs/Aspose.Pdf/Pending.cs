@@ -10,16 +10,6 @@ namespace Aspose.Pdf
     {
         internal const string Issue = "PDF conversions, PDF analyzers and the document viewer (Aspose.Pdf stand-in)";
 
-        public bool IsPdfaCompliant => throw new NotImplementedException(Issue);
-
-        public void Flatten() { throw new NotImplementedException(Issue); }
-
-        public void Decrypt() { throw new NotImplementedException(Issue); }
-
-        public bool Convert(string outputLogFileName, PdfFormat format, ConvertErrorAction action) { throw new NotImplementedException(Issue); }
-
-        public void OptimizeResources(OptimizationOptions options) { throw new NotImplementedException(Issue); }
-
         public class OptimizationOptions
         {
             public bool AllowReusePageContent { get; set; }
