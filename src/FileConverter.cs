@@ -918,7 +918,8 @@ namespace PelvaDex
             {
                 item.IsGenerated = false;
             }
-            return ConvertPdf(srcFile, destFile, conv2, false, doc, docProcess);
+            string destExt = conv2.ConversionFormat == Settings.ConversionFormats.TIF ? ".tif" : conv2.ConversionFormat == Settings.ConversionFormats.JPEG ? ".jpg" : conv2.ConversionFormat == Settings.ConversionFormats.PDF ? ".pdf" : Path.GetExtension(srcFile);
+            return ConvertPdf(srcFile, Path.Combine(Path.GetDirectoryName(destFile), Path.GetFileNameWithoutExtension(srcFile) + "_c" + destExt), conv2, false, doc, docProcess);
         }
 
         /// <summary>
@@ -2231,7 +2232,7 @@ namespace PelvaDex
                             {
                                 // destExt is still empty in the SCRIPT case, so this target name
                                 // has no extension, for example "a_c". ConvertAsposePDFInitial
-                                // passes it on to ConvertPdf.
+                                // gives it the extension of the settings it picks.
                                 dest.AddRange(ConvertAsposePDFInitial(sFileName, Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + "_c" + destExt), settings, doc, docProcess));
                             }
                             else

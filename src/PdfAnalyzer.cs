@@ -19,7 +19,8 @@ namespace PelvaDex
 
         public static bool IsPdfSigned(string sPdf)
         {
-            throw new System.NotImplementedException("PDF conversions, PDF analyzers and the document viewer (Aspose.Pdf stand-in)");
+            // As for encryption, only a file named .pdf (any case) is opened.
+            return Path.GetExtension(sPdf.ToLower()).Equals(".pdf") && new PdfFileSignature(sPdf).ContainsSignature();
         }
 
         /// <summary>
