@@ -144,8 +144,10 @@ namespace Aspose.Pdf
         public void Flatten()
         {
             if (Pdf.Internals.Catalog.Elements.ContainsKey("/AcroForm") || Pdf.Pages.Cast<PdfPage>().Any(p => p.Annotations.Count > 0))
+            {
                 PdfaBytes = null;
                 Rewrite(out _, "-dPreserveAnnots=false", "-dShowAnnots=true", "-dShowAcroForm=true");
+            }
         }
 
         /// <summary>
@@ -163,8 +165,8 @@ namespace Aspose.Pdf
         /// <summary>
         /// PDF/A-1b through ghostscript's pdfwrite (it makes no tagged PDF, so 1a is made as 1b),
         /// with an sRGB output intent. Features that PDF/A forbids are dropped
-        /// (ConvertErrorAction.Delete) or fail the conversion (None). The log gets what
-        /// ghostscript printed; false when it failed.
+        /// (ConvertErrorAction.Delete) or kept (None: the file then may not comply). The log gets
+        /// what ghostscript printed; false when it failed.
         /// </summary>
         public bool Convert(string outputLogFileName, PdfFormat format, ConvertErrorAction action)
         {
@@ -176,7 +178,7 @@ namespace Aspose.Pdf
             try
             {
                 byte[] bytes = Rewrite(out string log, "-dPDFA=1", "-dNOOUTERSAVE", "-sColorConversionStrategy=RGB",
-                    "-dPDFACompatibilityPolicy=" + (action == ConvertErrorAction.Delete ? "1" : "2"), "--permit-file-read=" + IccProfile, def);
+                    "-dPDFACompatibilityPolicy=" + (action == ConvertErrorAction.Delete ? "1" : "0"), "--permit-file-read=" + IccProfile, def);
                 File.WriteAllText(outputLogFileName, log);
                 PdfaBytes = IsPdfaCompliant ? bytes : null;
                 return PdfaBytes != null;
