@@ -919,7 +919,7 @@ namespace PelvaDex
                 item.IsGenerated = false;
             }
             string destExt = conv2.ConversionFormat == Settings.ConversionFormats.TIF ? ".tif" : conv2.ConversionFormat == Settings.ConversionFormats.JPEG ? ".jpg" : conv2.ConversionFormat == Settings.ConversionFormats.PDF ? ".pdf" : Path.GetExtension(srcFile);
-            return ConvertPdf(srcFile, Path.Combine(Path.GetDirectoryName(destFile), Path.GetFileNameWithoutExtension(srcFile) + "_c" + destExt), conv2, false, doc, docProcess);
+            return ConvertPdf(srcFile, Path.ChangeExtension(destFile, destExt), conv2, false, doc, docProcess);
         }
 
         /// <summary>
