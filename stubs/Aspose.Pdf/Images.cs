@@ -1,5 +1,8 @@
-// Stand-in for Aspose.Pdf: the members of the image conversions issue, declared so that the
-// project builds.
+// Stand-in for Aspose.Pdf's image paragraphs, PageSize and the Facades PdfConverter. An image is
+// decoded by Magick.NET and drawn on its page by PDFsharp (XGraphics); PdfConverter renders pages
+// through Document.Render (Magick.NET with ghostscript).
+using ImageMagick;
+using PdfSharp.Drawing;
 using System;
 using System.IO;
 
@@ -7,41 +10,146 @@ namespace Aspose.Pdf
 {
     public partial class Page
     {
-        private const string ImageIssue = "Image conversions and image cleanup";
-
-        public Paragraphs Paragraphs => throw new NotImplementedException(ImageIssue);
+        public Paragraphs Paragraphs => new Paragraphs(this);
     }
 
     public class Paragraphs
     {
-        public void Add(Image image) { throw new NotImplementedException("Image conversions and image cleanup"); }
+        private readonly Page page;
+
+        internal Paragraphs(Page page)
+        {
+            this.page = page;
+        }
+
+        public void Add(Image image)
+        {
+            image.Page = page;
+            image.Place();
+        }
     }
 
+    /// <summary>
+    /// Drawn on its page as soon as it has both a page and a stream, with the page's PageInfo as
+    /// it stands then: the page gets PageInfo's size (the image's size when none is given) and
+    /// the image is drawn at its top left inside the margins, one pixel to one point, scaled down
+    /// to fit. Setting IsBlackWhite to true stores it as a bilevel image. One frame only: a
+    /// multi-frame image throws.
+    /// </summary>
     public class Image
     {
-        public Stream ImageStream { get; set; }
-        public bool IsBlackWhite { get; set; }
+        private Stream imageStream;
+        private bool isBlackWhite;
+        internal Page Page;
+
+        public Stream ImageStream
+        {
+            get { return imageStream; }
+            set { imageStream = value; Place(); }
+        }
+
+        public bool IsBlackWhite
+        {
+            get { return isBlackWhite; }
+            set { bool changed = value != isBlackWhite; isBlackWhite = value; if (changed) Place(); }
+        }
+
+        internal void Place()
+        {
+            if (Page == null || imageStream == null)
+                return;
+            byte[] bytes = ReadAll(imageStream);
+            MagickImageCollection frames = new MagickImageCollection(bytes);
+            using (frames)
+            {
+                if (frames.Count != 1)
+                    throw new NotSupportedException("An image of " + frames.Count + " frames cannot be placed on one page");
+                IMagickImage<byte> frame = frames[0];
+                if (isBlackWhite)
+                {
+                    frame.ColorType = ColorType.Bilevel;
+                    bytes = frame.ToByteArray(MagickFormat.Png8);
+                }
+                else if (frame.Format != MagickFormat.Jpeg)
+                {
+                    // PDFsharp takes JPEG as it is, and PNG; everything else is handed over as PNG.
+                    bytes = frame.ToByteArray(MagickFormat.Png);
+                }
+                PageInfo info = Page.PageInfo;
+                double pageWidth = info.Width > 0 ? info.Width : frame.Width;
+                double pageHeight = info.Height > 0 ? info.Height : frame.Height;
+                double scale = Math.Min(1, Math.Min((pageWidth - info.Margin.Left - info.Margin.Right) / frame.Width, (pageHeight - info.Margin.Top - info.Margin.Bottom) / frame.Height));
+                Page.PdfPage.Width = XUnit.FromPoint(pageWidth);
+                Page.PdfPage.Height = XUnit.FromPoint(pageHeight);
+                using (XImage xImage = XImage.FromStream(new MemoryStream(bytes)))
+                using (XGraphics gfx = XGraphics.FromPdfPage(Page.PdfPage, XGraphicsPdfPageOptions.Replace))
+                {
+                    gfx.DrawImage(xImage, info.Margin.Left, info.Margin.Top, frame.Width * scale, frame.Height * scale);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The whole stream from its start, wherever its position stands.
+        /// </summary>
+        private static byte[] ReadAll(Stream stream)
+        {
+            if (stream is MemoryStream memory)
+                return memory.ToArray();
+            var copy = new MemoryStream();
+            stream.Position = 0;
+            stream.CopyTo(copy);
+            return copy.ToArray();
+        }
     }
 
     public static class PageSize
     {
-        public static PageInfo A4 => throw new NotImplementedException("Image conversions and image cleanup");
+        public static PageInfo A4 => new PageInfo { Width = 595, Height = 842 };
     }
 }
 
 namespace Aspose.Pdf.Facades
 {
+    /// <summary>
+    /// Renders the bound PDF's pages StartPage to EndPage (every page when unset) at 150 dpi;
+    /// GetNextImage writes them one after another.
+    /// </summary>
     public class PdfConverter : IDisposable
     {
-        private const string Issue = "Image conversions and image cleanup";
+        private const int Dpi = 150;
+        private Document document;
+        private MagickImageCollection rendered;
+        private int next;
 
-        public int PageCount => throw new NotImplementedException(Issue);
+        public int PageCount => document.Pages.Count;
         public int StartPage { get; set; }
         public int EndPage { get; set; }
 
-        public void BindPdf(string file) { throw new NotImplementedException(Issue); }
-        public void DoConvert() { throw new NotImplementedException(Issue); }
-        public void GetNextImage(Stream output, System.Drawing.Imaging.ImageFormat format) { throw new NotImplementedException(Issue); }
-        public void Dispose() { }
+        public void BindPdf(string file)
+        {
+            document = new Document(file);
+        }
+
+        public void DoConvert()
+        {
+            rendered?.Dispose();
+            rendered = document.Render(Dpi, StartPage > 0 ? StartPage : 1, EndPage > 0 ? EndPage : PageCount);
+            next = 0;
+        }
+
+        public void GetNextImage(Stream output, System.Drawing.Imaging.ImageFormat format)
+        {
+            IMagickImage<byte> page = rendered[next++];
+            page.BackgroundColor = MagickColors.White;
+            page.Alpha(AlphaOption.Remove);
+            page.Write(output, (MagickFormat)Enum.Parse(typeof(MagickFormat), format.ToString()));
+        }
+
+        public void Dispose()
+        {
+            rendered?.Dispose();
+            document?.Dispose();
+        }
     }
 }
