@@ -54,6 +54,7 @@ namespace CEActImageCleanup
                             // Rendered pages are transparent where nothing is painted.
                             image.BackgroundColor = MagickColors.White;
                             image.Alpha(AlphaOption.Remove);
+                            image.Settings.Compression = CompressionMethod.Zip;
                         }
                         PerformCleanup(settings, image);
                     }

@@ -8,6 +8,19 @@ using System.IO;
 
 namespace Aspose.Pdf
 {
+    public partial class Document
+    {
+        /// <summary>
+        /// Magick.NET's native library carries a GLib of its own: under Mono it must be loaded
+        /// before System.Drawing (libgdiplus) loads the system's GLib, else the process aborts.
+        /// The callers make a Document before their first Bitmap.
+        /// </summary>
+        static Document()
+        {
+            MagickNET.Initialize();
+        }
+    }
+
     public partial class Page
     {
         public Paragraphs Paragraphs => new Paragraphs(this);
@@ -66,15 +79,13 @@ namespace Aspose.Pdf
                     throw new NotSupportedException("An image of " + frames.Count + " frames cannot be placed on one page");
                 IMagickImage<byte> frame = frames[0];
                 if (isBlackWhite)
-                {
                     frame.ColorType = ColorType.Bilevel;
+                // PDFsharp takes JPEG as it is, and PNG but for 1-bit grey: everything else is
+                // handed over as PNG, bilevel images with a two-colour palette.
+                if (frame.ColorType == ColorType.Bilevel)
                     bytes = frame.ToByteArray(MagickFormat.Png8);
-                }
                 else if (frame.Format != MagickFormat.Jpeg)
-                {
-                    // PDFsharp takes JPEG as it is, and PNG; everything else is handed over as PNG.
                     bytes = frame.ToByteArray(MagickFormat.Png);
-                }
                 PageInfo info = Page.PageInfo;
                 double pageWidth = info.Width > 0 ? info.Width : frame.Width;
                 double pageHeight = info.Height > 0 ? info.Height : frame.Height;
@@ -140,10 +151,7 @@ namespace Aspose.Pdf.Facades
 
         public void GetNextImage(Stream output, System.Drawing.Imaging.ImageFormat format)
         {
-            IMagickImage<byte> page = rendered[next++];
-            page.BackgroundColor = MagickColors.White;
-            page.Alpha(AlphaOption.Remove);
-            page.Write(output, (MagickFormat)Enum.Parse(typeof(MagickFormat), format.ToString()));
+            rendered[next++].Write(output, (MagickFormat)Enum.Parse(typeof(MagickFormat), format.ToString()));
         }
 
         public void Dispose()
