@@ -29,23 +29,14 @@ namespace PelvaDex.Tests
 
         private static string Write(string dir, string name, params MagickImage[] frames)
         {
-            string file = Path.Combine(dir, name);
-            using (var collection = new MagickImageCollection(frames))
-                collection.Write(file);
-            return file;
+            new MagickImageCollection(frames).Write(Path.Combine(dir, name));
+            return Path.Combine(dir, name);
         }
 
-        /// <summary>
-        /// A two-page PDF: 2 x 3 inches, then 3 x 2 inches.
-        /// </summary>
-        private static string Pdf(string dir)
-        {
-            return Write(dir, "doc.pdf", Picture(72, 108, 36), Picture(108, 72, 36));
-        }
+        // Two pages: 2 x 3 inches, then 3 x 2 inches.
+        private static string Pdf(string dir) => Write(dir, "doc.pdf", Picture(72, 108, 36), Picture(108, 72, 36));
 
-        /// <summary>
-        /// Each page's width in points and the pixel width of its (first) image.
-        /// </summary>
+        // Each page's width in points and the pixel width of its (first) image.
         private static (double Page, int Image)[] Pages(string file)
         {
             using (PdfDocument pdf = PdfReader.Open(file, PdfDocumentOpenMode.Import))
@@ -57,6 +48,14 @@ namespace PelvaDex.Tests
         }
 
         private static string[] Files(string dir) => Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+
+        private static JpegCompressionSettings Jpeg40()
+        {
+            var jpeg = TestHost.Add(new JpegCompressionSettings());
+            jpeg.CompressionSettingsColor.CompressionTypeInt = 3;
+            jpeg.CompressionSettingsColor.Quality = 40;
+            return jpeg;
+        }
 
         private static ConvertSettings Settings(ConversionFormats format, Guid cleanup, Guid compression, params SupportedFileFormats[] selected)
         {
@@ -85,12 +84,9 @@ namespace PelvaDex.Tests
         public void ImagesToJpegAndTifWithCompressionByBitDepth()
         {
             string dir = TestHost.NewFolder();
-            var jpegCompression = TestHost.Add(new JpegCompressionSettings());
-            jpegCompression.CompressionSettingsColor.CompressionTypeInt = 3;
-            jpegCompression.CompressionSettingsColor.Quality = 40;
             string png = Write(dir, "pic.png", Picture(300, 200, 72));
 
-            string[] jpg = TestHost.Convert(Settings(ConversionFormats.JPEG, Guid.Empty, jpegCompression.Id, SupportedFileFormats.PNG), png);
+            string[] jpg = TestHost.Convert(Settings(ConversionFormats.JPEG, Guid.Empty, Jpeg40().Id, SupportedFileFormats.PNG), png);
             Assert.Equal(new[] { Path.Combine(dir, "pic_ct.jpg") }, jpg);
             Assert.Equal(40u, new MagickImage(jpg[0]).Quality);
 
@@ -124,15 +120,12 @@ namespace PelvaDex.Tests
             string pdf = Pdf(dir);
             var cleanup = TestHost.Add(new CleanupSettings { ResampleDpiLowerLimit = 150 });
             var tifCompression = TestHost.Add(new TifCompressionSettings());
-            var jpegCompression = TestHost.Add(new JpegCompressionSettings());
-            jpegCompression.CompressionSettingsColor.CompressionTypeInt = 3;
-            jpegCompression.CompressionSettingsColor.Quality = 40;
 
             string[] tif = TestHost.Convert(Settings(ConversionFormats.TIF, cleanup.Id, tifCompression.Id, SupportedFileFormats.PDF), pdf);
             Assert.Equal(new[] { Path.Combine(dir, "doc_c_ct.tif") }, tif);
             Assert.Equal(new[] { 150.0, 150.0 }, new MagickImageCollection(tif[0]).Select(i => i.Density.X));
 
-            TestHost.Run(Settings(ConversionFormats.JPEG, Guid.Empty, jpegCompression.Id, SupportedFileFormats.PDF), pdf);
+            TestHost.Run(Settings(ConversionFormats.JPEG, Guid.Empty, Jpeg40().Id, SupportedFileFormats.PDF), pdf);
             Assert.Equal(40u, new MagickImage(Path.Combine(dir, "doc_c_2_ct.jpg")).Quality);
             Assert.Equal(new[] { "doc.pdf", "doc_c_1_ct.jpg", "doc_c_2_ct.jpg", "doc_c_ct.tif" }, Files(dir));
         }
@@ -141,13 +134,13 @@ namespace PelvaDex.Tests
         public void CleanupResamplesImagesAndPdfPagesTo300Dpi()
         {
             string dir = TestHost.NewFolder();
-            string png = Write(dir, "scan.png", Picture(600, 800, 72));
+            string png = Write(dir, "scan.png", Picture(150, 200, 72));
             string pdf = Pdf(dir);
             var pageByPage = TestHost.Add(new CleanupSettings { ResampleDpiLowerLimit = 300 });
             var imageFirst = TestHost.Add(new CleanupSettings { ResampleDpiLowerLimit = 300, CleanupProcess = CleanupProcess.ImageFirst });
 
             ConvertSettings conv = Settings(ConversionFormats.PDF, pageByPage.Id, Guid.Empty, SupportedFileFormats.PNG, SupportedFileFormats.PDF);
-            Assert.InRange(Pages(TestHost.Convert(conv, png).Single()).Single().Image, 2499, 2501);
+            Assert.InRange(Pages(TestHost.Convert(conv, png).Single()).Single().Image, 624, 626);
             Assert.Equal(new[] { Path.Combine(dir, "doc_c.pdf") }, TestHost.Convert(conv, pdf));
             Assert.All(Pages(Path.Combine(dir, "doc_c.pdf")).Zip(new[] { 144.0, 216.0 }, (p, source) => p.Image - source / 72 * 300), d => Assert.InRange(d, -3, 3));
 
