@@ -1598,6 +1598,13 @@ namespace PelvaDex
                                 {
                                     tif.Add(new MagickImage(page));
                                 }
+                                // Magick.NET writes every frame with the first frame's settings and
+                                // not with the compression it read, so a compression that all pages
+                                // share is set there again.
+                                if (tif.All(p => p.Compression == tif[0].Compression))
+                                {
+                                    tif[0].Settings.Compression = tif[0].Compression;
+                                }
                                 tif.Write(destFile);
                                 foreach (IMagickImage<byte> im in tif)
                                 {

@@ -98,7 +98,10 @@ namespace PelvaDex.Tests
             string[] tif = TestHost.Convert(Settings(ConversionFormats.TIF, Guid.Empty, tifCompression.Id, SupportedFileFormats.GIF), gif);
             Assert.Equal(new[] { Path.Combine(dir, "anim_ct.tif") }, tif);
             Assert.Equal(2, new MagickImageCollection(tif[0]).Count);
-            Assert.Equal(new[] { "anim.gif", "anim_ct.tif", "pic.png", "pic_ct.jpg" }, Files(dir));
+            string mono = Write(dir, "mono.png", Picture(300, 200, 72, true));
+            string monoTif = TestHost.Convert(Settings(ConversionFormats.TIF, Guid.Empty, tifCompression.Id, SupportedFileFormats.PNG), mono).Single();
+            Assert.Equal(CompressionMethod.Group4, new MagickImage(monoTif).Compression);
+            Assert.Equal(new[] { "anim.gif", "anim_ct.tif", "mono.png", "mono_ct.tif", "pic.png", "pic_ct.jpg" }, Files(dir));
         }
 
         [Fact]
