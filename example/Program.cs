@@ -22,6 +22,7 @@ namespace Example
                 return 2;
             }
             Global.ExecutingAssembly = ExecutingAssembly.Desktop;
+            CEScripting.Scripting.SolutionFolder = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(args[0])), "Scripts");
             ProfileStore store = ProfileStore.Load(args[0]);
             store.Register();
             var process = new DocumentProcess(args.Skip(1).Select(System.IO.Path.GetFullPath));

@@ -4,6 +4,9 @@ using System.Threading;
 
 namespace CEScriptObjects
 {
+    /// <summary>
+    /// The base of a conversion script of the scripting solution.
+    /// </summary>
     public abstract class ConversionScriptBase
     {
         public Action<string> LogInfo { get; set; }
@@ -11,14 +14,22 @@ namespace CEScriptObjects
         public CancellationToken CancellationToken { get; set; }
         public SCProcess Batch { get; set; }
 
+        /// <summary>
+        /// Writes targetFile from sourceFile and returns the extension it produced.
+        /// </summary>
         public abstract string ConvertFile(string sourceFile, string targetFile);
     }
 
+    /// <summary>
+    /// The run a script works in.
+    /// </summary>
     public class SCProcess
     {
+        public IDocumentProcess Process { get; private set; }
+
         public void Initialize(IDocumentProcess process)
         {
-            throw new NotImplementedException("OCR PDF export and script conversions");
+            Process = process;
         }
     }
 }
