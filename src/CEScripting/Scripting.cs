@@ -19,6 +19,7 @@ namespace CEScripting
     {
         private static string compiledKey;
         private static Assembly compiled;
+        private static readonly object lockCompile = new object();
 
         /// <summary>
         /// The solution's folder; the host sets it.
@@ -45,7 +46,7 @@ namespace CEScripting
             {
                 string[] files = Files();
                 string key = string.Join("|", files.Select(p => p + File.GetLastWriteTimeUtc(p).Ticks));
-                lock (typeof(Scripting))
+                lock (lockCompile)
                 {
                     if (key == compiledKey)
                         return compiled;
