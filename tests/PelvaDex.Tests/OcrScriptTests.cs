@@ -96,7 +96,7 @@ namespace PelvaDex.Tests
             conv.SpecificSettings.Add(new ConvertTypeSettings { FileFormat = SupportedFileFormats.PDFNONE, ConversionFormat = ConversionFormats.NONE });
 
             Assert.Equal(new[] { Path.Combine(dir, "scan_sc.pdf") }, TestHost.Convert(conv, scan));
-            Assert.Equal(new[] { Path.Combine(dir, "text_c") }, TestHost.Convert(conv, text));
+            Assert.Equal(new[] { Path.Combine(dir, "text_c.pdf") }, TestHost.Convert(conv, text));
         }
 
         [Fact]
