@@ -1,4 +1,5 @@
 using CECommon.Structures;
+using CEScripting;
 using Example;
 using ImageMagick;
 using PelvaDex.Settings;
@@ -86,6 +87,21 @@ namespace PelvaDex.Tests
             WorkflowDocument doc = process.Documents.Single();
             Assert.Equal(new[] { a, b }, doc.Media.Select(m => m.FileName));
             Assert.Equal(new[] { a, b }, doc.Children.Select(c => c.Media.Single().FileName));
+        }
+
+        [Fact]
+        public void DocumentWhoseMediaAllVanishIsRemoved()
+        {
+            Scripting.SolutionFolder = TestHost.NewFolder();
+            string folder = Directory.CreateDirectory(Path.Combine(Scripting.SolutionFolder, ScriptSettings.FolderName)).FullName;
+            File.WriteAllText(Path.Combine(folder, "Blank.cs"), "public class Blank : CEScriptObjects.ConversionScriptBase { public override string ConvertFile(string s, string t) { throw new CECommon.Exceptions.EmptyDocumentException(); } }");
+            var conv = TestHost.Settings(ConversionFormats.SCRIPT);
+            ((ScriptSettings)conv.GeneralSettings.ActiveTypeSettings).ScriptClass = "Blank";
+
+            var (process, progress) = TestHost.Run(conv, Png(TestHost.NewFolder(), "a.png"));
+
+            Assert.Empty(process.Documents);
+            Assert.Contains(progress.Messages, m => m.Message.Contains("only contained blank pages"));
         }
     }
 }
