@@ -383,7 +383,7 @@ namespace PelvaDex
                     // then wrapped like any other conversion error below.
                     using (Aspose.CAD.FileFormats.Cad.CadImage image = (Aspose.CAD.FileFormats.Cad.CadImage)Aspose.CAD.Image.Load(srcFile))
                     {
-                        CleanupSettings cleanupSettings = pdfSettings.ImageCleanupSettings as CleanupSettings;
+                        CleanupSettings cleanupSettings = conv2.ActiveTypeSettings.ImageCleanupSettings as CleanupSettings;
                         // Page size in pixels comes from the A4 size in inches times the DPI. At
                         // 300 DPI that is 8.27 × 300 = 2481 by 11.69 × 300 = 3507 pixels.
                         int dpi = 300;
@@ -415,9 +415,9 @@ namespace PelvaDex
                                 }
                             }
                         };
-                        // destFile is saved with whatever extension it was given. For TIF and JPEG
-                        // targets the rasterising step below reads the .pdf sibling path.
-                        image.Save(destFile, options);
+                        // The PDF is saved under destFile's .pdf name; for TIF and JPEG targets the
+                        // rasterising step below reads it from there.
+                        image.Save(Path.ChangeExtension(destFile, ".pdf"), options);
                         bmp.Add(destFile);
                     }
 
@@ -510,7 +510,7 @@ namespace PelvaDex
                     options.TextCompression = Aspose.Slides.Export.PdfTextCompression.Flate;
 
                     PdfSettings pdfSettings = conv2.ActiveTypeSettings as PdfSettings;
-                    if (pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1b)
+                    if (pdfSettings != null && pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1b)
                     {
                         options.Compliance = Aspose.Slides.Export.PdfCompliance.PdfA1b;
                     }
@@ -520,7 +520,7 @@ namespace PelvaDex
 
                     // PDF/A-1a takes priority over the OCR and cleanup check. When it is chosen,
                     // the TIF/JPEG rasterising below still runs on its own condition.
-                    if (pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
+                    if (pdfSettings != null && pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
                     {
                         bmp = ConvertPdf(destFile, destFile, conv2, true, wfd, docProcess);
                     }
