@@ -1973,14 +1973,14 @@ namespace PelvaDex
                     Aspose.Pdf.HtmlLoadOptions hlo = new Aspose.Pdf.HtmlLoadOptions();
                     hlo.PageInfo.Margin = new MarginInfo(20, 20, 20, 20);
                     doc = new Document(srcFile, hlo);
-                    if (pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
+                    if (pdfSettings?.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
                     {
                         if (!doc.Convert(Path.ChangeExtension(srcFile, ".xml"), PdfFormat.PDF_A_1A, ConvertErrorAction.Delete))
                         {
                             throw new ConversionException("Document could not be converted to PDF_A/1a.\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".xml")), srcFile);
                         }
                     }
-                    if (pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1b)
+                    if (pdfSettings?.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1b)
                     {
                         if (!doc.Convert(Path.ChangeExtension(srcFile, ".xml"), PdfFormat.PDF_A_1B, ConvertErrorAction.Delete))
                         {
@@ -2122,18 +2122,18 @@ namespace PelvaDex
                     {
                         using (Document documentNew = new Document(stream, hlo))
                         {
-                            if (pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
+                            if (pdfSettings?.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
                             {
-                                if (!documentNew.Convert(Path.ChangeExtension(srcFile, ".xml"), PdfFormat.PDF_A_1A, ConvertErrorAction.Delete))
+                                if (!documentNew.Convert(Path.ChangeExtension(srcFile, ".log.xml"), PdfFormat.PDF_A_1A, ConvertErrorAction.Delete))
                                 {
-                                    throw new ConversionException("Document could not be converted to PDF_A/1a.\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".xml")), srcFile);
+                                    throw new ConversionException("Document could not be converted to PDF_A/1a.\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".log.xml")), srcFile);
                                 }
                             }
-                            if (pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1b)
+                            if (pdfSettings?.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1b)
                             {
-                                if (!documentNew.Convert(Path.ChangeExtension(srcFile, ".xml"), PdfFormat.PDF_A_1B, ConvertErrorAction.Delete))
+                                if (!documentNew.Convert(Path.ChangeExtension(srcFile, ".log.xml"), PdfFormat.PDF_A_1B, ConvertErrorAction.Delete))
                                 {
-                                    throw new ConversionException("Document could not be converted to PDF_A/1b.\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".xml")), srcFile);
+                                    throw new ConversionException("Document could not be converted to PDF_A/1b.\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".log.xml")), srcFile);
                                 }
                             }
                             documentNew.Save(Path.ChangeExtension(destFile, ".pdf"));

@@ -1,28 +1,106 @@
-// Stand-in for Aspose.Words, declared so that the project builds; the Word/HTML issue hands its
-// work on to LibreOffice headless and msoffcrypto-tool.
+// Stand-in for Aspose.Words: a document is its file, rendered by LibreOffice headless
+// (Tools.Soffice) to PDF and to UTF-8 text (GetText); an encrypted Office file is opened with
+// msoffcrypto-tool per password; an MHTML stream is parsed by MimeKit and its HTML part rendered.
+// LibreOffice lays the document out itself, so: UpdateTableLayout does nothing, GetChildNodes finds
+// no tables or shapes, UseHighQualityRendering is kept only, and the one section's PageSetup values
+// are kept only, except that an MHTML document's margins go in as CSS @page (see Aspose.Pdf/Html.cs).
+using MimeKit;
+using Stubs;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace Aspose.Words
 {
     public class Document : IEnumerable
     {
-        internal const string Issue = "Word-family, TXT, XML, HTML and email body to PDF";
+        private readonly string source;
+        private readonly string html;
+        private string text;
 
-        public Document(string fileName) { throw new NotImplementedException(Issue); }
-        public Document(string fileName, Loading.LoadOptions loadOptions) { throw new NotImplementedException(Issue); }
-        public Document(Stream stream, Loading.LoadOptions loadOptions) { throw new NotImplementedException(Issue); }
+        public Document(string fileName) : this(fileName, new Loading.LoadOptions())
+        {
+        }
 
-        public SectionCollection Sections { get; }
+        public Document(string fileName, Loading.LoadOptions loadOptions)
+        {
+            if (!File.Exists(fileName))
+                throw new FileNotFoundException("The file does not exist.", fileName);
+            source = fileName;
+            if (Tools.IsCompoundFile(fileName) && IsEncrypted(fileName)
+                && (loadOptions.Password == null || !Tools.TryDecryptOffice(fileName, loadOptions.Password, out source)))
+                throw new IncorrectPasswordException("The document password is incorrect.");
+        }
 
-        public string GetText() { throw new NotImplementedException(Issue); }
-        public void UpdateTableLayout() { throw new NotImplementedException(Issue); }
-        public IEnumerable<Node> GetChildNodes(NodeType type, bool isDeep) { throw new NotImplementedException(Issue); }
-        public void Save(string fileName, Saving.PdfSaveOptions options) { throw new NotImplementedException(Issue); }
+        /// <summary>
+        /// Reads an MHTML stream from its start (the caller does not rewind what it wrote).
+        /// </summary>
+        public Document(Stream stream, Loading.LoadOptions loadOptions)
+        {
+            stream.Position = 0;
+            html = MimeMessage.Load(stream).HtmlBody ?? "";
+            source = Path.Combine(Tools.NewTempFolder(), "document.html");
+            File.WriteAllText(source, html, new UTF8Encoding(true));
+        }
+
+        public SectionCollection Sections { get; } = new SectionCollection { new Section() };
+
+        public string GetText()
+        {
+            if (text == null)
+                text = File.ReadAllText(Tools.Soffice(source, "txt:Text (encoded):UTF8", Tools.NewTempFolder()), Encoding.UTF8);
+            return text;
+        }
+
+        public void UpdateTableLayout()
+        {
+        }
+
+        public IEnumerable<Node> GetChildNodes(NodeType type, bool isDeep)
+        {
+            return Enumerable.Empty<Node>();
+        }
+
+        public void Save(string fileName, Saving.PdfSaveOptions options)
+        {
+            string pdfA = options.Compliance == Saving.PdfCompliance.Pdf17 ? "0" : "1";
+            string filter = "{" + Option("SelectPdfVersion", "long", pdfA)
+                + "," + Option("UseTaggedPDF", "boolean", options.Compliance == Saving.PdfCompliance.PdfA1a ? "true" : "false")
+                + "," + Option("UseLosslessCompression", "boolean", options.ImageCompression == Saving.PdfImageCompression.Jpeg ? "false" : "true")
+                + "," + Option("ReduceImageResolution", "boolean", "true")
+                + "," + Option("MaxImageResolution", "long", options.DownsampleOptions.Resolution.ToString(CultureInfo.InvariantCulture)) + "}";
+            PageSetup p = Sections[0].PageSetup;
+            string pdf = html == null ? Tools.Soffice(source, "pdf:writer_pdf_Export:" + filter, Tools.NewTempFolder())
+                : HtmlPage.ToPdf(Encoding.UTF8.GetBytes(html), null, p.TopMargin, p.RightMargin, p.BottomMargin, p.LeftMargin, "pdf:writer_pdf_Export:" + filter);
+            File.Copy(pdf, fileName, true);
+        }
 
         public IEnumerator GetEnumerator() { return Sections.GetEnumerator(); }
+
+        private static string Option(string name, string type, string value)
+        {
+            return "\"" + name + "\":{\"type\":\"" + type + "\",\"value\":\"" + value + "\"}";
+        }
+
+        /// <summary>
+        /// Asks msoffcrypto-tool whether the compound file is encrypted (it exits 0 when it is).
+        /// </summary>
+        private static bool IsEncrypted(string fileName)
+        {
+            try
+            {
+                Tools.Run("msoffcrypto-tool", "-t", fileName);
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
     }
 
     public class SectionCollection : List<Section>

@@ -40,14 +40,15 @@ namespace Stubs
 
         /// <summary>
         /// Converts a file with LibreOffice headless (a fresh user profile per call, so parallel
-        /// calls do not collide) and returns the path of the converted file in outDir.
+        /// calls do not collide) and returns the path of the converted file in outDir; inFilter
+        /// names LibreOffice's import filter when its own detection is not wanted.
         /// </summary>
-        public static string Soffice(string srcFile, string convertTo, string outDir)
+        public static string Soffice(string srcFile, string convertTo, string outDir, string inFilter = null)
         {
             string profile = NewTempFolder();
             try
             {
-                Run("soffice", "-env:UserInstallation=file://" + profile, "--headless", "--norestore", "--convert-to", convertTo, "--outdir", outDir, srcFile);
+                Run("soffice", "-env:UserInstallation=file://" + profile, "--headless", "--norestore", "--infilter=" + inFilter, "--convert-to", convertTo, "--outdir", outDir, srcFile);
             }
             finally
             {
