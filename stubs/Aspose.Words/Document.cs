@@ -1,6 +1,8 @@
 // Stand-in for Aspose.Words: a document is its file, rendered by LibreOffice headless
 // (Tools.Soffice) to PDF and to UTF-8 text (GetText); an encrypted Office file is opened with
 // msoffcrypto-tool per password; an MHTML stream is parsed by MimeKit and its HTML part rendered.
+// Both PDF/A compliances become LibreOffice's PDF/A-1, which is tagged and declared conformance A
+// (so it meets 1b too); JPEG image compression and the downsampling resolution go to its PDF export.
 // LibreOffice lays the document out itself, so: UpdateTableLayout does nothing, GetChildNodes finds
 // no tables or shapes, UseHighQualityRendering is kept only, and the one section's PageSetup values
 // are kept only, except that an MHTML document's margins go in as CSS @page (see Aspose.Pdf/Html.cs).
@@ -52,7 +54,11 @@ namespace Aspose.Words
         public string GetText()
         {
             if (text == null)
-                text = File.ReadAllText(Tools.Soffice(source, "txt:Text (encoded):UTF8", Tools.NewTempFolder()), Encoding.UTF8);
+            {
+                string txt = Tools.Soffice(source, "txt:Text (encoded):UTF8", Tools.NewTempFolder());
+                text = File.ReadAllText(txt, Encoding.UTF8);
+                Directory.Delete(Path.GetDirectoryName(txt), true);
+            }
             return text;
         }
 
@@ -67,9 +73,7 @@ namespace Aspose.Words
 
         public void Save(string fileName, Saving.PdfSaveOptions options)
         {
-            string pdfA = options.Compliance == Saving.PdfCompliance.Pdf17 ? "0" : "1";
-            string filter = "{" + Option("SelectPdfVersion", "long", pdfA)
-                + "," + Option("UseTaggedPDF", "boolean", options.Compliance == Saving.PdfCompliance.PdfA1a ? "true" : "false")
+            string filter = "{" + Option("SelectPdfVersion", "long", options.Compliance == Saving.PdfCompliance.Pdf17 ? "0" : "1")
                 + "," + Option("UseLosslessCompression", "boolean", options.ImageCompression == Saving.PdfImageCompression.Jpeg ? "false" : "true")
                 + "," + Option("ReduceImageResolution", "boolean", "true")
                 + "," + Option("MaxImageResolution", "long", options.DownsampleOptions.Resolution.ToString(CultureInfo.InvariantCulture)) + "}";
@@ -77,6 +81,7 @@ namespace Aspose.Words
             string pdf = html == null ? Tools.Soffice(source, "pdf:writer_pdf_Export:" + filter, Tools.NewTempFolder())
                 : HtmlPage.ToPdf(Encoding.UTF8.GetBytes(html), null, p.TopMargin, p.RightMargin, p.BottomMargin, p.LeftMargin, "pdf:writer_pdf_Export:" + filter);
             File.Copy(pdf, fileName, true);
+            Directory.Delete(Path.GetDirectoryName(pdf), true);
         }
 
         public IEnumerator GetEnumerator() { return Sections.GetEnumerator(); }
