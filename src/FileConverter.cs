@@ -1246,12 +1246,12 @@ namespace PelvaDex
 
                                             if (pdfSettings.PdfComplianceFormat != PdfComplianceFormats.NONE)
                                             {
-                                                // The PDF/A conversion log goes to a .xml sibling of
+                                                // The PDF/A conversion log goes to a .log.xml sibling of
                                                 // the source. On failure, its text is included in
                                                 // the exception message.
-                                                if (!doc.Convert(Path.ChangeExtension(srcFile, ".xml"), (pdfExportSettings.PdfExportTypeSettings as PdfExportTypeStandardSettings).PdfComplianceFormatAspose, ConvertErrorAction.Delete))
+                                                if (!doc.Convert(Path.ChangeExtension(srcFile, ".log.xml"), (pdfExportSettings.PdfExportTypeSettings as PdfExportTypeStandardSettings).PdfComplianceFormatAspose, ConvertErrorAction.Delete))
                                                 {
-                                                    throw new ConversionException("Document could not be converted to " + (pdfExportSettings.PdfExportTypeSettings as PdfExportTypeStandardSettings).PdfComplianceFormatAspose.ToString() + ".\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".xml")), srcFile);
+                                                    throw new ConversionException("Document could not be converted to " + (pdfExportSettings.PdfExportTypeSettings as PdfExportTypeStandardSettings).PdfComplianceFormatAspose.ToString() + ".\r\n\r\nValidation: " + File.ReadAllText(Path.ChangeExtension(srcFile, ".log.xml")), srcFile);
                                                 }
                                             }
                                             // Encryption is removed before saving, so the output
