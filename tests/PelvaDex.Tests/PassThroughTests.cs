@@ -36,6 +36,13 @@ namespace PelvaDex.Tests
                 Assert.Equal(new[] { file }, TestHost.Convert(conv, file));
                 Assert.Equal("content", File.ReadAllText(file));
             }
+
+            // XML with NONE goes through the Word conversion, which copies it.
+            string xml = Path.Combine(dir, "invoice.xml");
+            File.WriteAllText(xml, "<Invoice>content</Invoice>");
+            conv.SelectedFileFormats.Add(SupportedFileFormats.XML);
+            Assert.Equal(new[] { Path.Combine(dir, "invoice_c.xml") }, TestHost.Convert(conv, xml));
+            Assert.Equal("<Invoice>content</Invoice>", File.ReadAllText(Path.Combine(dir, "invoice_c.xml")));
         }
 
         [Fact]
