@@ -787,10 +787,10 @@ namespace PelvaDex
                 // the per-sheet list. The per-sheet PDFs stay on disk.
                 if (conv2.ActiveTypeSettings.ExcelMergeSheets)
                 {
-                    Document outDoc = new Document(destFiles[0]);
+                    Document outDoc = new Document(Path.ChangeExtension(destFiles[0], ".pdf"));
                     for (int i = 1; i < destFiles.Count; i++)
                     {
-                        Document sravteDoc = new Document(destFiles[i]);
+                        Document sravteDoc = new Document(Path.ChangeExtension(destFiles[i], ".pdf"));
                         outDoc.Pages.Add(sravteDoc.Pages);
                         docs.Add(sravteDoc);
                     }
@@ -806,8 +806,8 @@ namespace PelvaDex
                 {
                     // Routing per output file. PDF/A-1a and OCR or cleanup passes go through
                     // ConvertPdf. TIF and JPEG are rasterised from the .pdf sibling. A plain PDF
-                    // file is added as it is, unless it is PDF/A-1a or ABBYY, whose results come
-                    // from ConvertPdf instead.
+                    // file is added as it is, unless it went through ConvertPdf or is PDF/A-1a or
+                    // ABBYY, whose results come from ConvertPdf instead.
                     if (conv2.ActiveTypeSettings == pdf && pdf.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
                     {
                         bmp.AddRange(ConvertPdf(file, file, conv2, true, wfd, docProcess));
@@ -817,6 +817,7 @@ namespace PelvaDex
                         if (!pdf.PdfExportSettings.IsDefault || !pdf.ImageCleanupSettings.IsDefault)
                         {
                             bmp.AddRange(ConvertPdf(file, file, conv2, false, wfd, docProcess));
+                            continue;
                         }
                     }
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)

@@ -83,6 +83,15 @@ namespace Aspose.Pdf
 
         public void Save(string outputFileName)
         {
+            if (Pdf.PageCount == 0)
+            {
+                // PDFsharp writes no document without pages: this one has an empty page tree.
+                string pdf = "%PDF-1.4\n", cat = "1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n", pages = "2 0 obj\n<< /Type /Pages /Kids [] /Count 0 >>\nendobj\n";
+                int xref = pdf.Length + cat.Length + pages.Length;
+                File.WriteAllText(outputFileName, pdf + cat + pages + "xref\n0 3\n0000000000 65535 f \n" + pdf.Length.ToString("D10") + " 00000 n \n" +
+                    (pdf.Length + cat.Length).ToString("D10") + " 00000 n \ntrailer\n<< /Size 3 /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
+                return;
+            }
             Pdf.Save(outputFileName);
         }
 
