@@ -3,6 +3,7 @@
 // save hands a copy of the workbook as it stands to LibreOffice, which leaves the hidden sheets out;
 // a text save writes the active sheet's rows.
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml.Packaging;
 using Stubs;
 using System;
 using System.Collections;
@@ -11,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using S = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace Aspose.Cells
 {
@@ -69,6 +71,15 @@ namespace Aspose.Cells
             temps.Add(Tools.NewTempFolder());
             string copy = Path.Combine(temps.Last(), "book.xlsx");
             Book.SaveAs(copy);
+            // ClosedXML keeps a loaded fitToPage="false", which makes LibreOffice ignore the fit.
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(copy, true))
+                foreach (S.Sheet sheet in doc.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>())
+                {
+                    IXLPageSetup ps = Book.Worksheet(sheet.Name).PageSetup;
+                    S.Worksheet ws = ((WorksheetPart)doc.WorkbookPart.GetPartById(sheet.Id)).Worksheet;
+                    if ((ps.PagesWide > 0 || ps.PagesTall > 0) && ws.SheetProperties?.PageSetupProperties != null)
+                        ws.SheetProperties.PageSetupProperties.FitToPage = true;
+                }
             string filter = "pdf:calc_pdf_Export:{" +
                 "\"SelectPdfVersion\":{\"type\":\"long\",\"value\":\"" + (pdf.Compliance == Rendering.PdfCompliance.PdfA1b ? 1 : 0) + "\"}," +
                 "\"ReduceImageResolution\":{\"type\":\"boolean\",\"value\":\"true\"}," +
