@@ -38,9 +38,12 @@ namespace Aspose.Cells
                     if (options == null)
                         throw new InvalidOperationException("The workbook is encrypted and needs a password");
                     bool opened = Tools.TryDecryptOffice(file, options.Password, out string plain);
-                    temps.Add(Path.GetDirectoryName(plain));
                     if (!opened)
+                    {
+                        Directory.Delete(Path.GetDirectoryName(plain), true);
                         throw new InvalidOperationException("Invalid password");
+                    }
+                    temps.Add(Path.GetDirectoryName(plain));
                     file = plain;
                 }
                 else if (ext == ".xls" || ext == ".ods")
