@@ -784,7 +784,7 @@ namespace PelvaDex
                 List<Document> docs = new List<Document>();
                 // Merging reads destFiles[0], so at least one non-blank sheet must exist. The
                 // merged file is written next to the source with a .pdf extension, and it replaces
-                // the per-sheet list. The per-sheet PDFs stay on disk.
+                // the per-sheet list under the target's extension. The per-sheet PDFs stay on disk.
                 if (conv2.ActiveTypeSettings.ExcelMergeSheets)
                 {
                     Document outDoc = new Document(Path.ChangeExtension(destFiles[0], ".pdf"));
@@ -796,7 +796,7 @@ namespace PelvaDex
                     }
                     outDoc.Save(Path.ChangeExtension(srcFile, ".pdf"));
                     destFiles.Clear();
-                    destFiles.Add(Path.ChangeExtension(srcFile, ".pdf"));
+                    destFiles.Add(Path.ChangeExtension(srcFile, Path.GetExtension(destFile)));
                     outDoc.Dispose();
                     docs.ForEach(p => p.Dispose());
                 }

@@ -136,9 +136,10 @@ namespace PelvaDex.Tests
             var run = TestHost.Run(Settings(ConversionFormats.PDF, t => t.ExcelCreateSubDocuments = true), file);
             Assert.Equal(2, run.process.Documents.Single().Children.Count);
 
-            // The merge reads the sheets' PDFs also when the target is JPEG.
-            string[] jpegs = TestHost.Convert(Settings(ConversionFormats.JPEG, t => t.ExcelMergeSheets = true), file);
-            Assert.Equal(new[] { "merge_1.jpg", "merge_2.jpg" }, jpegs.Select(Path.GetFileName));
+            // The merge reads the sheets' PDFs also when the target is TIF, and is named after it.
+            string[] tif = TestHost.Convert(Settings(ConversionFormats.TIF, t => t.ExcelMergeSheets = true), file);
+            Assert.Equal(new[] { Path.Combine(dir, "merge.tif") }, tif);
+            Assert.Equal(2, new ImageMagick.MagickImageCollection(tif[0]).Count);
         }
 
         [Fact]
