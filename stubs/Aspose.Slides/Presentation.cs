@@ -27,7 +27,7 @@ namespace Aspose.Slides
         public Presentation(string file, LoadOptions options)
         {
             source = file;
-            if (Tools.IsCompoundFile(file) && IsEncrypted(file))
+            if (Tools.IsEncryptedOffice(file))
             {
                 if (options?.Password == null || !Tools.TryDecryptOffice(file, options.Password, out source))
                     throw new InvalidPasswordException("The presentation '" + file + "' is encrypted and the password does not open it.");
@@ -73,22 +73,6 @@ namespace Aspose.Slides
                 PresentationPart part = doc.PresentationPart;
                 var ids = part.Presentation.SlideIdList?.Elements<P.SlideId>() ?? Enumerable.Empty<P.SlideId>();
                 return ids.Select(id => new Slide(((SlidePart)part.GetPartById(id.RelationshipId)).Slide)).ToList();
-            }
-        }
-
-        /// <summary>
-        /// msoffcrypto-tool exits 0 when the compound file is encrypted.
-        /// </summary>
-        private static bool IsEncrypted(string file)
-        {
-            try
-            {
-                Tools.Run("msoffcrypto-tool", "-t", file);
-                return true;
-            }
-            catch (InvalidOperationException)
-            {
-                return false;
             }
         }
     }

@@ -33,7 +33,7 @@ namespace Aspose.Words
             if (!File.Exists(fileName))
                 throw new FileNotFoundException("The file does not exist.", fileName);
             source = fileName;
-            if (Tools.IsCompoundFile(fileName) && IsEncrypted(fileName)
+            if (Tools.IsEncryptedOffice(fileName)
                 && (loadOptions.Password == null || !Tools.TryDecryptOffice(fileName, loadOptions.Password, out source)))
                 throw new IncorrectPasswordException("The document password is incorrect.");
         }
@@ -89,22 +89,6 @@ namespace Aspose.Words
         private static string Option(string name, string type, string value)
         {
             return "\"" + name + "\":{\"type\":\"" + type + "\",\"value\":\"" + value + "\"}";
-        }
-
-        /// <summary>
-        /// Asks msoffcrypto-tool whether the compound file is encrypted (it exits 0 when it is).
-        /// </summary>
-        private static bool IsEncrypted(string fileName)
-        {
-            try
-            {
-                Tools.Run("msoffcrypto-tool", "-t", fileName);
-                return true;
-            }
-            catch (InvalidOperationException)
-            {
-                return false;
-            }
         }
     }
 

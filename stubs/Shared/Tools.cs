@@ -89,5 +89,24 @@ namespace Stubs
                 fs.Read(head, 0, 8);
             return head[0] == 0xD0 && head[1] == 0xCF && head[2] == 0x11 && head[3] == 0xE0;
         }
+
+        /// <summary>
+        /// True for an encrypted Office file: a compound file that msoffcrypto-tool finds
+        /// encrypted (it exits 0 when it is).
+        /// </summary>
+        public static bool IsEncryptedOffice(string file)
+        {
+            if (!IsCompoundFile(file))
+                return false;
+            try
+            {
+                Run("msoffcrypto-tool", "-t", file);
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
     }
 }
