@@ -80,12 +80,12 @@ namespace Aspose.Pdf
                 IMagickImage<byte> frame = frames[0];
                 if (isBlackWhite)
                     frame.ColorType = ColorType.Bilevel;
-                // PDFsharp takes JPEG as it is, and PNG but for 1-bit grey: everything else is
-                // handed over as PNG, bilevel images with a two-colour palette.
+                // PDFsharp takes JPEG as it is, but not every kind of PNG: everything else is
+                // handed over as 8-bit RGB(A) PNG, bilevel images with a two-colour palette.
                 if (frame.ColorType == ColorType.Bilevel)
                     bytes = frame.ToByteArray(MagickFormat.Png8);
                 else if (frame.Format != MagickFormat.Jpeg)
-                    bytes = frame.ToByteArray(MagickFormat.Png);
+                    bytes = frame.ToByteArray(frame.HasAlpha ? MagickFormat.Png32 : MagickFormat.Png24);
                 PageInfo info = Page.PageInfo;
                 double pageWidth = info.Width > 0 ? info.Width : frame.Width;
                 double pageHeight = info.Height > 0 ? info.Height : frame.Height;

@@ -77,7 +77,11 @@ namespace PelvaDex.Tests
             Assert.Equal(new[] { (842.0, 640) }, Pages(Path.Combine(dir, "photo_cp.pdf")));
             Assert.Equal(new[] { Path.Combine(dir, "scan_cp.pdf") }, TestHost.Convert(conv, tif));
             Assert.Equal(new[] { 400, 300 }, Pages(Path.Combine(dir, "scan_cp.pdf")).Select(p => p.Image));
-            Assert.Equal(new[] { "photo.jpg", "photo_cp.pdf", "scan.tif", "scan_cp.pdf" }, Files(dir));
+            // Few colours: Magick.NET writes a palette PNG, which PDFsharp does not take as it is.
+            string png = Write(dir, "grey.png", new MagickImage("pattern:checkerboard", 300, 200));
+            conv.SelectedFileFormats.Add(SupportedFileFormats.PNG);
+            Assert.Equal(new[] { Path.Combine(dir, "grey_cp.pdf") }, TestHost.Convert(conv, png));
+            Assert.Equal(new[] { "grey.png", "grey_cp.pdf", "photo.jpg", "photo_cp.pdf", "scan.tif", "scan_cp.pdf" }, Files(dir));
         }
 
         [Fact]
