@@ -1545,8 +1545,10 @@ namespace PelvaDex
                                     File.Delete(destFile);
                                 }
                                 jpeg.Write(destFile);
+                                // Magick.NET writes the frames of a multi-frame image to
+                                // "<name>-0.jpg", "<name>-1.jpg" and so on.
+                                dest.AddRange(jpeg.Count == 1 ? new[] { destFile } : Enumerable.Range(0, jpeg.Count).Select(i => Path.ChangeExtension(destFile, null) + "-" + i + ".jpg"));
                             }
-                            dest.Add(destFile);
                             break;
                         }
                     case Settings.ConversionFormats.TIF:

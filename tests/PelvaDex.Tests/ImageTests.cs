@@ -105,7 +105,9 @@ namespace PelvaDex.Tests
             string mono = Write(dir, "mono.png", Picture(300, 200, 72, true));
             string monoTif = TestHost.Convert(Settings(ConversionFormats.TIF, Guid.Empty, tifCompression.Id, SupportedFileFormats.PNG), mono).Single();
             Assert.Equal(CompressionMethod.Group4, new MagickImage(monoTif).Compression);
-            Assert.Equal(new[] { "anim.gif", "anim_ct.tif", "mono.png", "mono_ct.tif", "pic.png", "pic_ct.jpg" }, Files(dir));
+            string[] frames = TestHost.Convert(Settings(ConversionFormats.JPEG, Guid.Empty, Guid.Empty, SupportedFileFormats.GIF), gif);
+            Assert.Equal(new[] { "anim_ct-0.jpg", "anim_ct-1.jpg" }, frames.Select(Path.GetFileName));
+            Assert.Equal(new[] { "anim.gif", "anim_ct.tif", "anim_ct-0.jpg", "anim_ct-1.jpg", "mono.png", "mono_ct.tif", "pic.png", "pic_ct.jpg" }, Files(dir));
         }
 
         [Fact]
