@@ -6,18 +6,24 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using UglyToad.PdfPig;
+using UglyToad.PdfPig.DocumentLayoutAnalysis.TextExtractor;
 using Xunit;
 
 namespace PelvaDex.Tests
 {
     public class WordTests
     {
+        /// <summary>
+        /// The words of every page in content order (as the product's text absorber reads them,
+        /// not by position, which depends on the fonts installed), joined by single spaces.
+        /// </summary>
         private static string Text(string pdf)
         {
             using (PdfDocument document = PdfDocument.Open(pdf))
-                return string.Join(" ", document.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
+                return Regex.Replace(string.Join(" ", document.GetPages().Select(p => ContentOrderTextExtractor.GetText(p))), @"\s+", " ").Trim();
         }
 
         /// <summary>
