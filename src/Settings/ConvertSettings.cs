@@ -176,7 +176,7 @@ namespace PelvaDex.Settings
 
         public override void UpdateFromStored(CECommon.RulePasteLogic logic)
         {
-            GeneralSettings.ActiveTypeSettings.UpdateFromStored(logic);
+            GeneralSettings.ActiveTypeSettings?.UpdateFromStored(logic);
             foreach (var p in SpecificSettings)
                 p.ActiveTypeSettings?.UpdateFromStored(logic);
         }

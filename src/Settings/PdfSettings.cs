@@ -94,7 +94,7 @@ namespace PelvaDex.Settings
             List<ValidateResult> results = new List<ValidateResult>();
 
             PdfExportSettings settings = PdfExportSettings as PdfExportSettings;
-            if (settings.PdfExportType == PdfExportTypes.ABBYY && !settings.IsDefault)
+            if (settings != null && settings.PdfExportType == PdfExportTypes.ABBYY && !settings.IsDefault)
             {
                 if (!ImageCleanupSettings.IsDefault)
                     results.Add(new ValidateResult("When using ABBYY pdf export, imagecleanup cannot be used. Please set to disabled", ValidateResult.Weights.Low));
@@ -118,7 +118,7 @@ namespace PelvaDex.Settings
             if (!ImageCleanupSettings.IsDefault && !StoredProfiles.Contains(ImageCleanupSettings))
                 StoredProfiles.Add(ImageCleanupSettings);
 
-            if (!PdfExportSettings.IsDefault && !StoredProfiles.Contains(PdfExportSettings))
+            if (PdfExportSettings != null && !PdfExportSettings.IsDefault && !StoredProfiles.Contains(PdfExportSettings))
             {
                 StoredProfiles.Add(PdfExportSettings);
                 PdfExportSettings.StoreItems();
@@ -142,13 +142,13 @@ namespace PelvaDex.Settings
         {
             base.UnStoreItems();
 
-            PdfExportSettings.UnStoreItems();
+            PdfExportSettings?.UnStoreItems();
         }
         public override void UpdateFromStored(RulePasteLogic logic)
         {
             base.UpdateFromStored(logic);
 
-            PdfExportSettings.UpdateFromStored(logic);
+            PdfExportSettings?.UpdateFromStored(logic);
         }
 
         public override void ReplaceProfileId(Guid oldId, Guid newId)

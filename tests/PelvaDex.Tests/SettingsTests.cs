@@ -51,6 +51,11 @@ namespace PelvaDex.Tests
             conv.GetSpecificSettings(SupportedFileFormats.OTHER).ConversionFormat = ConversionFormats.SCRIPT;
             ((ScriptSettings)conv.GetSpecificSettings(SupportedFileFormats.OTHER).ActiveTypeSettings).ScriptClass = "MyScript";
             Assert.Empty(conv.Validate());
+
+            // A PDF profile linked to an export profile that no longer exists has nothing to check.
+            var dangling = TestHost.Settings(ConversionFormats.PDF);
+            ((PdfSettings)dangling.GeneralSettings.ActiveTypeSettings).PdfExportSettingsId = Guid.NewGuid();
+            Assert.Empty(dangling.Validate());
         }
 
         [Fact]
@@ -68,6 +73,18 @@ namespace PelvaDex.Tests
             Assert.NotEqual(cleanup.Id, newId);
             Assert.Equal(250, TestHost.Store.Find<CleanupSettings>(newId).ResampleDpiLowerLimit);
             Assert.Same(cleanup, TestHost.Store.Find<CleanupSettings>(cleanup.Id));
+
+            // A NONE general profile has no type settings, and a missing export profile stores
+            // nothing: both paste, and the link is kept.
+            var none = TestHost.Settings(ConversionFormats.NONE);
+            none.AddSpecificSettings(SupportedFileFormats.PDF);
+            Guid missing = Guid.NewGuid();
+            ((PdfSettings)none.GetSpecificSettings(SupportedFileFormats.PDF).ActiveTypeSettings).PdfExportSettingsId = missing;
+            none.StoreItems();
+            var pastedNone = ObjectCopier.Clone(none);
+            pastedNone.UpdateFromStored(RulePasteLogic.Rename);
+            pastedNone.UnStoreItems();
+            Assert.Equal(missing, ((PdfSettings)pastedNone.GetSpecificSettings(SupportedFileFormats.PDF).ActiveTypeSettings).PdfExportSettingsId);
         }
 
         [Fact]
