@@ -14,13 +14,19 @@ namespace PelvaDex
         {
             // The extension test runs first, so PdfFileInfo never opens a non-PDF file. ToLower
             // makes the test case-insensitive, so "A.PDF" counts.
-            return Path.GetExtension(sPdf.ToLower()).Equals(".pdf") && new PdfFileInfo(sPdf).IsEncrypted;
+            if (!Path.GetExtension(sPdf.ToLower()).Equals(".pdf"))
+                return false;
+            using (PdfFileInfo info = new PdfFileInfo(sPdf))
+                return info.IsEncrypted;
         }
 
         public static bool IsPdfSigned(string sPdf)
         {
             // As for encryption, only a file named .pdf (any case) is opened.
-            return Path.GetExtension(sPdf.ToLower()).Equals(".pdf") && new PdfFileSignature(sPdf).ContainsSignature();
+            if (!Path.GetExtension(sPdf.ToLower()).Equals(".pdf"))
+                return false;
+            using (PdfFileSignature signature = new PdfFileSignature(sPdf))
+                return signature.ContainsSignature();
         }
 
         /// <summary>

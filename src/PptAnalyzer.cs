@@ -18,7 +18,7 @@ namespace PelvaDex
             if (string.IsNullOrEmpty(fileName) || string.IsNullOrEmpty(text))
                 return false;
 
-            Presentation p = new Presentation(fileName);
+            using Presentation p = new Presentation(fileName);
 
             foreach (var slide in p.Slides)
             {
@@ -52,7 +52,7 @@ namespace PelvaDex
             if (string.IsNullOrEmpty(fileName))
                 return false;
 
-            Presentation p = new Presentation(fileName);
+            using Presentation p = new Presentation(fileName);
 
             foreach (var slide in p.Slides)
             {

@@ -131,7 +131,13 @@ namespace PelvaDex.Tests
             Assert.False(analyzer.RegexExists(pptx, new Regex("Gamma")));
             Assert.False(analyzer.TextExists("", "Beta"));
             Assert.False(analyzer.RegexExists("", new Regex(".")));
-            Assert.True(analyzer.TextExists(MakeDeck(dir, "odp", "Gamma three"), "Gamma three"));
+
+            // The presentation is released: the pptx that LibreOffice made of the odp is gone.
+            string odp = MakeDeck(dir, "odp", "Gamma three");
+            int tempFolders = Directory.GetDirectories(Path.GetTempPath(), "stubs-*").Length;
+            Assert.True(analyzer.TextExists(odp, "Gamma three"));
+            Assert.True(analyzer.RegexExists(odp, new Regex("three$")));
+            Assert.Equal(tempFolders, Directory.GetDirectories(Path.GetTempPath(), "stubs-*").Length);
         }
 
         [Fact]
