@@ -200,6 +200,7 @@ namespace PelvaDex
             }
             catch (Exception e)
             {
+                AbbyyEngine.UnloadEngine();
                 throw;
             }
             return true;
@@ -1308,7 +1309,7 @@ namespace PelvaDex
 
         /// <summary>
         /// Reads the JPEG stream, optionally cleans it in place, and reports whether the image is
-        /// 1-bit. The cleaned image is written back to the same stream from the current position.
+        /// 1-bit. The cleaned image replaces the stream's content.
         /// </summary>
         private bool ProcessImageStream(CleanupSettings cleanupSettings, PdfExportSettings compPdf, MemoryStream stream, int iCnt, int pageCount, int iPage, int iStart)
         {
@@ -1327,6 +1328,7 @@ namespace PelvaDex
                     magickImage.Format = MagickFormat.Jpg;
                     iCln.PerformCleanup(cleanupSettings, magickImage);
                     isBw = magickImage.Depth == 1;
+                    stream.SetLength(0);
                     magickImage.Write(stream);
                 }
             }
@@ -2044,11 +2046,15 @@ namespace PelvaDex
             {
                 if (conv2.ConversionFormat == Settings.ConversionFormats.NONE)
                 {
-                    if (File.Exists(destFile))
+                    // NONE moves the source instead of copying it, unless both are the same path.
+                    if (!destFile.Equals(srcFile))
                     {
-                        File.Delete(destFile);
+                        if (File.Exists(destFile))
+                        {
+                            File.Delete(destFile);
+                        }
+                        File.Move(srcFile, destFile);
                     }
-                    File.Move(srcFile, destFile);
                     bmp.Add(destFile);
                 }
                 else
