@@ -215,7 +215,7 @@ namespace PelvaDex
         {
             string sSrcExt = Path.GetExtension(srcFile).ToUpper().Replace(".", "");
             ConvertTypeSettings conv2 = conv.GetConvertTypeSettings((SupportedFileFormats)Enum.Parse(typeof(SupportedFileFormats), sSrcExt));
-            List<string> bmp = new List<string>();
+            List<string> dest = new List<string>();
             try
             {
                 Aspose.Words.Document document = null;
@@ -274,7 +274,7 @@ namespace PelvaDex
                         File.Delete(destFile);
                     }
                     File.Copy(srcFile, destFile);
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
                 }
                 else
                 {
@@ -320,7 +320,7 @@ namespace PelvaDex
                     // rasterise it.
                     document.Save(Path.ChangeExtension(destFile, ".pdf"), pdfsaveoption);
 
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
 
                     if (conv2.ConversionFormat == Settings.ConversionFormats.PDF)
                     {
@@ -328,17 +328,17 @@ namespace PelvaDex
                         // non-default image cleanup. Otherwise the saved PDF is the result.
                         if ((!pdfSet.PdfExportSettings.IsDefault && (pdfSet.PdfExportSettings as PdfExportSettings).PdfExportType == PdfExportTypes.ABBYY) || !pdfSet.ImageCleanupSettings.IsDefault)
                         {
-                            bmp = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
+                            dest = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
                         }
                     }
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)
                     {
                         // isSrcTemp is true, so ConvertPdf deletes the intermediate PDF once the
                         // images are written.
-                        bmp = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
+                        dest = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
                     }
                 }
-                return bmp;
+                return dest;
             }
             catch (Exception ex)
             {
@@ -365,7 +365,7 @@ namespace PelvaDex
             string sSrcExt = Path.GetExtension(srcFile).ToUpper().Replace(".", "");
             ConvertTypeSettings conv2 = conv.GetConvertTypeSettings((SupportedFileFormats)Enum.Parse(typeof(SupportedFileFormats), sSrcExt));
 
-            List<string> bmp = new List<string>();
+            List<string> dest = new List<string>();
             try
             {
                 if (conv2.ConversionFormat == Settings.ConversionFormats.NONE)
@@ -375,7 +375,7 @@ namespace PelvaDex
                         File.Delete(destFile);
                     }
                     File.Copy(srcFile, destFile);
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
                 }
                 else
                 {
@@ -419,7 +419,7 @@ namespace PelvaDex
                         // The PDF is saved under destFile's .pdf name; for TIF and JPEG targets the
                         // rasterising step below reads it from there.
                         image.Save(Path.ChangeExtension(destFile, ".pdf"), options);
-                        bmp.Add(destFile);
+                        dest.Add(destFile);
                     }
 
                     if (conv2.ConversionFormat == Settings.ConversionFormats.PDF)
@@ -427,15 +427,15 @@ namespace PelvaDex
 
                         if ((!pdfSettings.PdfExportSettings.IsDefault && (pdfSettings.PdfExportSettings as PdfExportSettings).PdfExportType == PdfExportTypes.ABBYY) || !pdfSettings.ImageCleanupSettings.IsDefault)
                         {
-                            bmp = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
+                            dest = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
                         }
                     }
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)
                     {
-                        bmp = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
+                        dest = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
                     }
                 }
-                return bmp;
+                return dest;
             }
             catch (Exception ex)
             {
@@ -458,7 +458,7 @@ namespace PelvaDex
             string sSrcExt = Path.GetExtension(srcFile).ToUpper().Replace(".", "");
             ConvertTypeSettings conv2 = conv.GetConvertTypeSettings((SupportedFileFormats)Enum.Parse(typeof(SupportedFileFormats), sSrcExt));
 
-            List<string> bmp = new List<string>();
+            List<string> dest = new List<string>();
             try
             {
                 if (conv2.ConversionFormat == Settings.ConversionFormats.NONE)
@@ -468,7 +468,7 @@ namespace PelvaDex
                         File.Delete(destFile);
                     }
                     File.Copy(srcFile, destFile);
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
                 }
                 else
                 {
@@ -517,30 +517,30 @@ namespace PelvaDex
                     }
                     presentation.Save(Path.ChangeExtension(destFile, ".pdf"), Aspose.Slides.Export.SaveFormat.Pdf, options);
 
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
 
                     // PDF/A-1a takes priority over the OCR and cleanup check. When it is chosen,
                     // the TIF/JPEG rasterising below still runs on its own condition.
                     if (pdfSettings != null && pdfSettings.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
                     {
-                        bmp = ConvertPdf(destFile, destFile, conv2, true, wfd, docProcess);
+                        dest = ConvertPdf(destFile, destFile, conv2, true, wfd, docProcess);
                     }
                     else if (conv2.ConversionFormat == Settings.ConversionFormats.PDF)
                     {
                         if (!pdfSettings.PdfExportSettings.IsDefault || !pdfSettings.ImageCleanupSettings.IsDefault)
                         {
-                            bmp = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
+                            dest = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
                         }
                     }
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)
                     {
-                        bmp = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
+                        dest = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
                     }
                     // Dispose runs only on the success path. An exception above leaves disposal of
                     // the presentation to the finaliser.
                     presentation.Dispose();
                 }
-                return bmp;
+                return dest;
             }
             catch (Exception ex)
             {
@@ -737,18 +737,18 @@ namespace PelvaDex
                             // "book_c.pdf" with sheet "Q1" at index 2 gives "book_c_Q1_2.pdf". A
                             // sheet name with characters that are invalid in paths makes the save
                             // fail.
-                            string ss = "";
+                            string sheetFile = "";
                             if (workbook.Worksheets.Count > 1)
                             {
-                                ss = destFile.Replace(Path.GetFileName(destFile), Path.GetFileNameWithoutExtension(destFile) + "_" + sheet.Name + "_" + i + Path.GetExtension(destFile));
+                                sheetFile = destFile.Replace(Path.GetFileName(destFile), Path.GetFileNameWithoutExtension(destFile) + "_" + sheet.Name + "_" + i + Path.GetExtension(destFile));
                             }
                             else
                             {
-                                ss = destFile;
+                                sheetFile = destFile;
                             }
-                            workbook.Save(Path.ChangeExtension(ss, ".pdf"), pdfsaveoption);
+                            workbook.Save(Path.ChangeExtension(sheetFile, ".pdf"), pdfsaveoption);
                             bool bIsBlank = false;
-                            Document doc = new Document(Path.ChangeExtension(ss, ".pdf"));
+                            Document doc = new Document(Path.ChangeExtension(sheetFile, ".pdf"));
                             // The page limit is checked before blank-page removal, against the raw
                             // page count of this one sheet.
                             if (conv2.ActiveTypeSettings.ExcelThrowErrorOnMaxPages > 0 && doc.Pages.Count > conv2.ActiveTypeSettings.ExcelThrowErrorOnMaxPages)
@@ -759,23 +759,23 @@ namespace PelvaDex
                             // Blank pages are deleted from the highest index down so that the
                             // remaining indexes stay valid. PageIndex is zero-based and Aspose.Pdf
                             // pages are one-based, hence the +1.
-                            foreach (IAlternative iPg in bpd.Execute(new WorkflowDocument(Path.ChangeExtension(ss, ".pdf"), new Medium(Path.ChangeExtension(ss, ".pdf")))).OrderByDescending(p => p.PageIndex))
+                            foreach (IAlternative iPg in bpd.Execute(new WorkflowDocument(Path.ChangeExtension(sheetFile, ".pdf"), new Medium(Path.ChangeExtension(sheetFile, ".pdf")))).OrderByDescending(p => p.PageIndex))
                             {
                                 doc.Pages.Delete(iPg.PageIndex + 1);
                             }
                             bIsBlank = doc.Pages.Count() == 0;
 
-                            doc.Save(Path.ChangeExtension(ss, ".pdf"));
+                            doc.Save(Path.ChangeExtension(sheetFile, ".pdf"));
                             doc.Dispose();
                             // A sheet whose pages were all blank is deleted and left out of the
                             // output list.
                             if (!bIsBlank)
                             {
-                                destFiles.Add(ss);
+                                destFiles.Add(sheetFile);
                             }
                             else
                             {
-                                File.Delete(Path.ChangeExtension(ss, ".pdf"));
+                                File.Delete(Path.ChangeExtension(sheetFile, ".pdf"));
                             }
                         }
                     }
@@ -791,9 +791,9 @@ namespace PelvaDex
                     Document outDoc = new Document(Path.ChangeExtension(destFiles[0], ".pdf"));
                     for (int i = 1; i < destFiles.Count; i++)
                     {
-                        Document sravteDoc = new Document(Path.ChangeExtension(destFiles[i], ".pdf"));
-                        outDoc.Pages.Add(sravteDoc.Pages);
-                        docs.Add(sravteDoc);
+                        Document partDoc = new Document(Path.ChangeExtension(destFiles[i], ".pdf"));
+                        outDoc.Pages.Add(partDoc.Pages);
+                        docs.Add(partDoc);
                     }
                     outDoc.Save(Path.ChangeExtension(srcFile, ".pdf"));
                     destFiles.Clear();
@@ -802,7 +802,7 @@ namespace PelvaDex
                     docs.ForEach(p => p.Dispose());
                 }
 
-                List<string> bmp = new List<string>();
+                List<string> dest = new List<string>();
                 foreach (string file in destFiles)
                 {
                     // Routing per output file. PDF/A-1a and OCR or cleanup passes go through
@@ -811,28 +811,28 @@ namespace PelvaDex
                     // ABBYY, whose results come from ConvertPdf instead.
                     if (conv2.ActiveTypeSettings == pdf && pdf.PdfComplianceFormat == PdfComplianceFormats.PDF_A_1a)
                     {
-                        bmp.AddRange(ConvertPdf(file, file, conv2, true, wfd, docProcess));
+                        dest.AddRange(ConvertPdf(file, file, conv2, true, wfd, docProcess));
                     }
                     else if (conv2.ConversionFormat == Settings.ConversionFormats.PDF)
                     {
                         if (!pdf.PdfExportSettings.IsDefault || !pdf.ImageCleanupSettings.IsDefault)
                         {
-                            bmp.AddRange(ConvertPdf(file, file, conv2, false, wfd, docProcess));
+                            dest.AddRange(ConvertPdf(file, file, conv2, false, wfd, docProcess));
                             continue;
                         }
                     }
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)
                     {
-                        bmp.AddRange(ConvertPdf(Path.ChangeExtension(file, ".pdf"), file, conv2, true, wfd, docProcess));
+                        dest.AddRange(ConvertPdf(Path.ChangeExtension(file, ".pdf"), file, conv2, true, wfd, docProcess));
                     }
                     if (conv2.ConversionFormat == Settings.ConversionFormats.PDF && pdf.PdfComplianceFormat != PdfComplianceFormats.PDF_A_1a && (pdf.PdfExportSettings as PdfExportSettings).PdfExportType != PdfExportTypes.ABBYY)
                     {
-                        bmp.Add(file);
+                        dest.Add(file);
                     }
                 }
                 // Sub-documents are requested only when more than one file resulted and
                 // ExcelCreateSubDocuments is set.
-                return (bmp, bmp.Count > 1 && conv2.ActiveTypeSettings.ExcelCreateSubDocuments);
+                return (dest, dest.Count > 1 && conv2.ActiveTypeSettings.ExcelCreateSubDocuments);
 
             }
             catch (Exception ex)
@@ -1144,8 +1144,8 @@ namespace PelvaDex
                             // skips both the PDF export type and compliance handling.
                             if (!cleanupSettings.IsDefault && cleanupSettings.CleanupProcess == CleanupProcess.ImageFirst)
                             {
-                                ImageCleaner ii = new ImageCleaner(progress, processId, ct);
-                                dest.AddRange(ii.PerformCleanup(new List<string>() { srcFile }, cleanupSettings));
+                                ImageCleaner iCln = new ImageCleaner(progress, processId, ct);
+                                dest.AddRange(iCln.PerformCleanup(new List<string>() { srcFile }, cleanupSettings));
                             }
                             else
                             {
@@ -1164,24 +1164,24 @@ namespace PelvaDex
                                             {
                                                 doc = new Document();
 
-                                                using (PdfConverter pdfconver = new PdfConverter())
+                                                using (PdfConverter pdfConverter = new PdfConverter())
                                                 {
-                                                    pdfconver.BindPdf(srcFile);
+                                                    pdfConverter.BindPdf(srcFile);
 
-                                                    for (int j = 1; j <= pdfconver.PageCount; j++)
+                                                    for (int j = 1; j <= pdfConverter.PageCount; j++)
                                                     {
                                                         // Cancellation is checked before each page so that
                                                         // long documents stop between pages.
                                                         ct.ThrowIfCancellationRequested();
-                                                        pdfconver.StartPage = j;
-                                                        pdfconver.EndPage = j;
-                                                        pdfconver.DoConvert();
+                                                        pdfConverter.StartPage = j;
+                                                        pdfConverter.EndPage = j;
+                                                        pdfConverter.DoConvert();
                                                         MemoryStream ms = new MemoryStream();
-                                                        pdfconver.GetNextImage(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                        pdfConverter.GetNextImage(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
 
                                                         ms.Position = 0;
 
-                                                        bool isBW = ProcessImageStream(cleanupSettings, pdfExportSettings, ms, 1, pdfconver.PageCount, j, 0);
+                                                        bool isBW = ProcessImageStream(cleanupSettings, pdfExportSettings, ms, 1, pdfConverter.PageCount, j, 0);
 
                                                         using (System.Drawing.Bitmap bm = new System.Drawing.Bitmap(ms))
                                                         {
@@ -1440,42 +1440,42 @@ namespace PelvaDex
                                         GC.Collect();
                                         GC.WaitForPendingFinalizers();
 
-                                        List<string> tif1fs = new List<string>();
+                                        List<string> pagePdfs = new List<string>();
 
-                                        int tif1Count = MagickImageInfo.ReadCollection(srcFile).Count();
-                                        for (int t = 0; t < tif1Count; t++)
+                                        int tifCount = MagickImageInfo.ReadCollection(srcFile).Count();
+                                        for (int t = 0; t < tifCount; t++)
                                         {
                                             MagickReadSettings mySettings = new MagickReadSettings
                                             {
                                                 FrameIndex = (uint)Math.Max(0, t),
                                                 FrameCount = 1
                                             };
-                                            using (MagickImage image1 = new MagickImage(srcFile, mySettings))
+                                            using (MagickImage image = new MagickImage(srcFile, mySettings))
                                             {
-                                                progress.Report(new ProgressMessage("Cleaning page " + (t + 1) + " of " + tif1Count, processId, ProgressTypes.Conversion));
+                                                progress.Report(new ProgressMessage("Cleaning page " + (t + 1) + " of " + tifCount, processId, ProgressTypes.Conversion));
                                                 if (!cleanupSettings.IsDefault)
                                                 {
                                                     ImageCleaner iCln = new ImageCleaner(progress, processId, ct);
-                                                    iCln.PerformCleanup((cleanupSettings as CleanupSettings), image1);
+                                                    iCln.PerformCleanup((cleanupSettings as CleanupSettings), image);
 
                                                 }
                                                 // Each frame is written as a standalone TIFF,
                                                 // converted to PDF, and the TIFF is deleted at once.
-                                                image1.Write(srcFile + "_" + t + ".tif");
+                                                image.Write(srcFile + "_" + t + ".tif");
                                             }
-                                            tif1fs.Add(GeneratePdfFromImage(srcFile + "_" + t + ".tif", srcFile + "_" + t + ".pdf", pdfSettings, isBw));
+                                            pagePdfs.Add(GeneratePdfFromImage(srcFile + "_" + t + ".tif", srcFile + "_" + t + ".pdf", pdfSettings, isBw));
                                             File.Delete(srcFile + "_" + t + ".tif");
                                         }
                                         List<Document> docs = new List<Document>();
 
                                         destFile = Path.Combine(Path.GetDirectoryName(destFile), Path.GetFileNameWithoutExtension(destFile) + "_cp.pdf");
-                                        using (Document doc = new Document(tif1fs[0]))
+                                        using (Document doc = new Document(pagePdfs[0]))
                                         {
-                                            for (int i1 = 1; i1 < tif1fs.Count; i1++)
+                                            for (int i = 1; i < pagePdfs.Count; i++)
                                             {
-                                                Document sravteDoc = new Document(tif1fs[i1]);
-                                                docs.Add(sravteDoc);
-                                                doc.Pages.Add(sravteDoc.Pages);
+                                                Document partDoc = new Document(pagePdfs[i]);
+                                                docs.Add(partDoc);
+                                                doc.Pages.Add(partDoc.Pages);
                                             }
                                             progress.Report(new ProgressMessage("Saving merged file", processId, ProgressTypes.Conversion));
                                             doc.Save(destFile);
@@ -1484,7 +1484,7 @@ namespace PelvaDex
                                         // merged document has been saved, because its pages refer
                                         // to theirs.
                                         docs.ForEach(p => p.Dispose());
-                                        tif1fs.ForEach(p => File.Delete(p));
+                                        pagePdfs.ForEach(p => File.Delete(p));
                                     }
                                     dest.Add(destFile);
                                     break;
@@ -1570,28 +1570,28 @@ namespace PelvaDex
                                     FrameIndex = (uint)Math.Max(0, t),
                                     FrameCount = 1
                                 };
-                                using (MagickImage image1 = new MagickImage(srcFile, mySettings))
+                                using (MagickImage image = new MagickImage(srcFile, mySettings))
                                 {
                                     progress.Report(new ProgressMessage("Cleaning page " + (t + 1) + " of " + tifCount, processId, ProgressTypes.Conversion));
                                     if (!cleanupSettings.IsDefault)
                                     {
                                         ImageCleaner iCln = new ImageCleaner(progress, processId, ct);
-                                        iCln.PerformCleanup(cleanupSettings, image1);
+                                        iCln.PerformCleanup(cleanupSettings, image);
                                     }
                                     if (!tifCompSettings.IsDefault)
                                     {
-                                        if (image1.Depth > 1)
+                                        if (image.Depth > 1)
                                         {
-                                            image1.Quality = (uint)Math.Max(0, tifCompSettings.CompressionSettingsColor.Quality);
-                                            image1.Settings.Compression = tifCompSettings.CompressionSettingsColor.CompressionTypeImageMagick;
+                                            image.Quality = (uint)Math.Max(0, tifCompSettings.CompressionSettingsColor.Quality);
+                                            image.Settings.Compression = tifCompSettings.CompressionSettingsColor.CompressionTypeImageMagick;
                                         }
                                         else
                                         {
-                                            image1.Quality = (uint)Math.Max(0, tifCompSettings.CompressionSettingsMono.Quality);
-                                            image1.Settings.Compression = tifCompSettings.CompressionSettingsMono.CompressionTypeImageMagick;
+                                            image.Quality = (uint)Math.Max(0, tifCompSettings.CompressionSettingsMono.Quality);
+                                            image.Settings.Compression = tifCompSettings.CompressionSettingsMono.CompressionTypeImageMagick;
                                         }
                                     }
-                                    image1.Write(srcFile + "_" + t + ".tif");
+                                    image.Write(srcFile + "_" + t + ".tif");
                                     tifPages.Add(srcFile + "_" + t + ".tif");
                                 }
                             }
@@ -1665,7 +1665,7 @@ namespace PelvaDex
                         // Convert the array of bytes into a memory stream
                         using (MemoryStream ms = new MemoryStream(bytes))
                         {
-                            using (System.Drawing.Bitmap bm2 = new System.Drawing.Bitmap(ms))
+                            using (System.Drawing.Bitmap bm = new System.Drawing.Bitmap(ms))
                             {
                                 pdfPage.PageInfo.Margin.Bottom = 0;
                                 pdfPage.PageInfo.Margin.Top = 0;
@@ -1676,8 +1676,8 @@ namespace PelvaDex
                                 // Pixels are converted to millimetres through the stored DPI and
                                 // then to points (1 mm ≈ 2.834 pt). For example, 2480 px at 300
                                 // DPI gives 8.27 in, which is 210 mm or about 595 pt.
-                                double width = (bm2.Width / bm2.HorizontalResolution) * 25.4;
-                                double height = (bm2.Height / bm2.VerticalResolution) * 25.4;
+                                double width = (bm.Width / bm.HorizontalResolution) * 25.4;
+                                double height = (bm.Height / bm.VerticalResolution) * 25.4;
 
                                 // Convert width and height to points
                                 width = width * 2.834;
@@ -1868,9 +1868,9 @@ namespace PelvaDex
                         options.PageInfo.Margin.Right = 20;
                         options.PageInfo.Margin.Left = 20;
                         options.PageInfo.Margin.Bottom = 20;
-                        using (MemoryStream ms2 = new MemoryStream(Encoding.UTF8.GetBytes(strHTM)))
+                        using (MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(strHTM)))
                         {
-                            Document doc = new Document(ms2, options);
+                            Document doc = new Document(ms, options);
                             doc.Save(destFile);
                         }
                         destFile = Path.ChangeExtension(destFile, ".pdf");
@@ -1935,17 +1935,17 @@ namespace PelvaDex
             // Resize images to fit on page
             foreach (Aspose.Words.Node shapenode in doc.GetChildNodes(Aspose.Words.NodeType.Shape, true))
             {
-                Aspose.Words.Drawing.Shape habeooShape = (Aspose.Words.Drawing.Shape)shapenode;
-                if (habeooShape.ShapeType == Aspose.Words.Drawing.ShapeType.Image)
+                Aspose.Words.Drawing.Shape shape = (Aspose.Words.Drawing.Shape)shapenode;
+                if (shape.ShapeType == Aspose.Words.Drawing.ShapeType.Image)
                 {
-                    if (doc.Sections[0].PageSetup.PageWidth < habeooShape.Width)
+                    if (doc.Sections[0].PageSetup.PageWidth < shape.Width)
                     {
                         // For example, on a 595 pt page a 1000 pt wide image scales by (595 − 40)
                         // / 1000 = 0.555, to 555 pt wide, with its height multiplied by the same
                         // factor.
-                        double dScale = (doc.Sections[0].PageSetup.PageWidth - 40) / habeooShape.Width;
-                        habeooShape.Width = doc.Sections[0].PageSetup.PageWidth - 40;
-                        habeooShape.Height = habeooShape.Height * dScale;
+                        double dScale = (doc.Sections[0].PageSetup.PageWidth - 40) / shape.Width;
+                        shape.Width = doc.Sections[0].PageSetup.PageWidth - 40;
+                        shape.Height = shape.Height * dScale;
                     }
                 }
             }
@@ -1963,7 +1963,7 @@ namespace PelvaDex
 
             ConvertTypeSettings conv2 = conv.GetConvertTypeSettings((SupportedFileFormats)Enum.Parse(typeof(SupportedFileFormats), sSrcExt));
             PdfSettings pdfSettings = conv2.ActiveTypeSettings as PdfSettings;
-            List<string> bmp = new List<string>();
+            List<string> dest = new List<string>();
             try
             {
                 if (conv2.ConversionFormat == Settings.ConversionFormats.NONE)
@@ -1977,7 +1977,7 @@ namespace PelvaDex
                         }
                         File.Move(srcFile, destFile);
                     }
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
                 }
                 else
                 {
@@ -2001,21 +2001,21 @@ namespace PelvaDex
                         }
                     }
                     doc.Save(Path.ChangeExtension(destFile, ".pdf"));
-                    bmp.Add(Path.ChangeExtension(destFile, ".pdf"));
+                    dest.Add(Path.ChangeExtension(destFile, ".pdf"));
                     if (conv2.ConversionFormat == Settings.ConversionFormats.PDF)
                     {
                         if (!pdfSettings.PdfExportSettings.IsDefault || !pdfSettings.ImageCleanupSettings.IsDefault)
                         {
-                            bmp = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
+                            dest = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
                         }
                     }
 
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)
                     {
-                        bmp = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
+                        dest = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
                     }
                 }
-                return bmp;
+                return dest;
             }
             catch (Exception ex)
             {
@@ -2041,7 +2041,7 @@ namespace PelvaDex
 
             ConvertTypeSettings conv2 = conv.GetConvertTypeSettings((SupportedFileFormats)Enum.Parse(typeof(SupportedFileFormats), sSrcExt));
             PdfSettings pdfSettings = conv2.ActiveTypeSettings as PdfSettings;
-            List<string> bmp = new List<string>();
+            List<string> dest = new List<string>();
             try
             {
                 if (conv2.ConversionFormat == Settings.ConversionFormats.NONE)
@@ -2055,7 +2055,7 @@ namespace PelvaDex
                         }
                         File.Move(srcFile, destFile);
                     }
-                    bmp.Add(destFile);
+                    dest.Add(destFile);
                 }
                 else
                 {
@@ -2156,21 +2156,21 @@ namespace PelvaDex
                             documentNew.Save(Path.ChangeExtension(destFile, ".pdf"));
                         }
                     }
-                    bmp.Add(Path.ChangeExtension(destFile, ".pdf"));
+                    dest.Add(Path.ChangeExtension(destFile, ".pdf"));
                     if (conv2.ConversionFormat == Settings.ConversionFormats.PDF)
                     {
                         if (!pdfSettings.PdfExportSettings.IsDefault || !pdfSettings.ImageCleanupSettings.IsDefault)
                         {
-                            bmp = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
+                            dest = ConvertPdf(destFile, destFile, conv2, false, wfd, docProcess);
                         }
                     }
 
                     if (conv2.ConversionFormat == Settings.ConversionFormats.TIF || conv2.ConversionFormat == Settings.ConversionFormats.JPEG)
                     {
-                        bmp = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
+                        dest = ConvertPdf(Path.ChangeExtension(destFile, ".pdf"), destFile, conv2, true, wfd, docProcess);
                     }
                 }
-                return bmp;
+                return dest;
             }
             catch (Exception ex)
             {
@@ -2378,19 +2378,19 @@ namespace PelvaDex
                     // afterwards.
                     if (ext.Equals("HEIC") && conv2.ConversionFormat == Settings.ConversionFormats.PDF)
                     {
-                        ConvertTypeSettings tec = new ConvertTypeSettings()
+                        ConvertTypeSettings jpegTypeSettings = new ConvertTypeSettings()
                         {
                             ConversionFormat = Settings.ConversionFormats.JPEG,
                             FileFormat = SupportedFileFormats.JPEG,
                             ActiveTypeSettings = new JpegSettings()
                         };
 
-                        List<string> tecs = ConvertImage(sFileName, Path.Combine(Path.GetDirectoryName(sFileName), Guid.NewGuid() + ".tif"), tec, false, doc, docProcess);
-                        foreach (string rr in tecs)
+                        List<string> jpegFiles = ConvertImage(sFileName, Path.Combine(Path.GetDirectoryName(sFileName), Guid.NewGuid() + ".tif"), jpegTypeSettings, false, doc, docProcess);
+                        foreach (string jpegFile in jpegFiles)
                         {
-                            dest.AddRange(ConvertImage(rr, Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + destExt), conv2, false, doc, docProcess));
+                            dest.AddRange(ConvertImage(jpegFile, Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + destExt), conv2, false, doc, docProcess));
                         }
-                        foreach (string s in tecs)
+                        foreach (string s in jpegFiles)
                         {
                             File.Delete(s);
                         }
@@ -2462,18 +2462,18 @@ namespace PelvaDex
             item.Batch.Initialize(docProcess);
             try
             {
-                string coy = Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + "_sc" + Path.GetExtension(sFileName));
+                string destFile = Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + "_sc" + Path.GetExtension(sFileName));
 
 
                 // The script writes to "<name>_sc<ext>" and returns the extension it actually
                 // produced, with or without a dot. For example "a.tif" with a script returning
                 // "pdf" gives "a_sc.pdf".
-                string s = item.ConvertFile(sFileName, coy);
+                string s = item.ConvertFile(sFileName, destFile);
                 if (!s.StartsWith("."))
                 {
                     s = "." + s;
                 }
-                return Path.ChangeExtension(coy, s);
+                return Path.ChangeExtension(destFile, s);
             }
             catch (Exception ex)
             {
@@ -2492,13 +2492,13 @@ namespace PelvaDex
             Settings.ConvertTypeSettings conv2 = conv.GetConvertTypeSettings((SupportedFileFormats)Enum.Parse(typeof(SupportedFileFormats), sSrcExt));
             try
             {
-                List<string> bmp = new List<string>();
+                List<string> dest = new List<string>();
                 Workbook excelDoc = null;
                 if (Path.GetExtension(srcFile).ToLower().Equals(".csv"))
                 {
-                    Aspose.Cells.TxtLoadOptions textLoadOptions2 = new Aspose.Cells.TxtLoadOptions();
-                    textLoadOptions2.Encoding = Encoding.UTF8;
-                    excelDoc = new Workbook(srcFile, textLoadOptions2);
+                    Aspose.Cells.TxtLoadOptions textLoadOptions = new Aspose.Cells.TxtLoadOptions();
+                    textLoadOptions.Encoding = Encoding.UTF8;
+                    excelDoc = new Workbook(srcFile, textLoadOptions);
                 }
                 else
                 {
@@ -2516,26 +2516,26 @@ namespace PelvaDex
                 for (int i = 0; i < excelDoc.Worksheets.Count; i++)
                 {
                     Worksheet sheet = excelDoc.Worksheets[i];
-                    string ss = "";
+                    string sheetFile = "";
                     if (excelDoc.Worksheets.Count > 1)
                     {
-                        ss = destFile.Replace(Path.GetFileName(destFile), Path.GetFileNameWithoutExtension(destFile) + "_" + sheet.Name + "_" + i + Path.GetExtension(destFile));
+                        sheetFile = destFile.Replace(Path.GetFileName(destFile), Path.GetFileNameWithoutExtension(destFile) + "_" + sheet.Name + "_" + i + Path.GetExtension(destFile));
                     }
                     else
                     {
-                        ss = destFile;
+                        sheetFile = destFile;
                     }
 
                     excelDoc.Worksheets.ActiveSheetIndex = i;
-                    excelDoc.Save(ss, option);
+                    excelDoc.Save(sheetFile, option);
                     if (i < excelDoc.Worksheets.Count - 1)
                     {
                         excelDoc.Worksheets[i + 1].SetVisible(true, false);
                         excelDoc.Worksheets[i].SetVisible(false, false);
                     }
-                    bmp.Add(ss);
+                    dest.Add(sheetFile);
                 }
-                return bmp;
+                return dest;
             }
             catch (Exception ex)
             {
@@ -2641,12 +2641,12 @@ namespace PelvaDex
                     FrameIndex = (uint)Math.Max(0, iPage - 1),
                     FrameCount = 1
                 };
-                using (MagickImage image1 = new MagickImage(srcFile, mySettings))
+                using (MagickImage image = new MagickImage(srcFile, mySettings))
                 {
-                    image1.Quality = 50;
-                    image1.Resample(200, 200);
-                    image1.Settings.Compression = CompressionMethod.JPEG;
-                    image1.Write(destFile);
+                    image.Quality = 50;
+                    image.Resample(200, 200);
+                    image.Settings.Compression = CompressionMethod.JPEG;
+                    image.Write(destFile);
                 }
             }
         }
