@@ -28,11 +28,9 @@ namespace PelvaDex
                 {
                     foreach (var parag in tf.Paragraphs)
                     {
-                        foreach (var por in ((Paragraph)parag).Portions)
+                        foreach (var por in parag.Portions)
                         {
-
-                            var cur1 = (Portion)por;
-                            if (cur1.Text.Contains(text))
+                            if (por.Text.Contains(text))
                                 return true;
                         }
                     }
@@ -63,13 +61,11 @@ namespace PelvaDex
                 {
                     foreach (var parag in tf.Paragraphs)
                     {
-                        foreach (var por in ((Paragraph)parag).Portions)
+                        foreach (var por in parag.Portions)
                         {
-
-                            var cur1 = (Portion)por;
                             // Every portion tested up to the match is echoed to standard output.
-                            Console.WriteLine(cur1.Text);
-                            if (pattern.IsMatch(cur1.Text))
+                            Console.WriteLine(por.Text);
+                            if (pattern.IsMatch(por.Text))
                                 return true;
                         }
                     }

@@ -4,7 +4,6 @@
 // PdfA1b as SelectPdfVersion 1; LibreOffice always Flate-compresses text and keeps metafiles as
 // vectors, so TextCompression and SaveMetafilesAsPng change nothing).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -97,7 +96,7 @@ namespace Aspose.Slides
             Paragraphs = body.Elements<A.Paragraph>().Select(p => new Paragraph(p)).ToList();
         }
 
-        public IEnumerable Paragraphs { get; }
+        public IEnumerable<Paragraph> Paragraphs { get; }
     }
 
     public class Paragraph
@@ -107,7 +106,7 @@ namespace Aspose.Slides
             Portions = paragraph.Elements().Where(e => e is A.Run || e is A.Field).Select(e => new Portion(e.GetFirstChild<A.Text>()?.Text ?? "")).ToList();
         }
 
-        public IEnumerable Portions { get; }
+        public IEnumerable<Portion> Portions { get; }
     }
 
     public class Portion
