@@ -972,8 +972,7 @@ namespace PelvaDex
                     break;
                 case Settings.ConversionFormats.SCRIPT:
                     {
-                        string tempFile = ProcessScript(settings, srcFile, docProcess);
-                        dest.Add(tempFile);
+                        dest.Add(ProcessScript(settings, srcFile, docProcess));
                         break;
                     }
                 case Settings.ConversionFormats.TIF:
@@ -1456,7 +1455,7 @@ namespace PelvaDex
                                                 if (!cleanupSettings.IsDefault)
                                                 {
                                                     ImageCleaner iCln = new ImageCleaner(progress, processId, ct);
-                                                    iCln.PerformCleanup((cleanupSettings as CleanupSettings), image);
+                                                    iCln.PerformCleanup(cleanupSettings, image);
 
                                                 }
                                                 // Each frame is written as a standalone TIFF,
@@ -1810,23 +1809,19 @@ namespace PelvaDex
                     }
                     else
                     {
-                        Aspose.Email.LoadOptions lo = new MsgLoadOptions();
-                        lo.PrefferedTextEncoding = Encoding.Unicode;
-
-                        MailMessage msg = message;
                         string strSENT;
                         string strFROM;
                         string strTO;
                         string strCC;
                         string strSUBJ;
 
-                        strSENT = msg.Date.ToLocalTime().ToString("dd/MM/yyyy HH:mm:ss");
+                        strSENT = message.Date.ToLocalTime().ToString("dd/MM/yyyy HH:mm:ss");
                         // Header values are HTML-encoded because they are spliced into markup. A
                         // missing sender is shown as "<Empty FROM>".
-                        strFROM = HttpUtility.HtmlEncode(msg.From?.ToString() ?? "<Empty FROM>");
-                        strTO = HttpUtility.HtmlEncode(string.Join(";", msg.To.Select(p => p.ToString())));
-                        strCC = HttpUtility.HtmlEncode(string.Join(";", msg.CC.Select(p => p.ToString())));
-                        strSUBJ = HttpUtility.HtmlEncode(msg.Subject);
+                        strFROM = HttpUtility.HtmlEncode(message.From?.ToString() ?? "<Empty FROM>");
+                        strTO = HttpUtility.HtmlEncode(string.Join(";", message.To.Select(p => p.ToString())));
+                        strCC = HttpUtility.HtmlEncode(string.Join(";", message.CC.Select(p => p.ToString())));
+                        strSUBJ = HttpUtility.HtmlEncode(message.Subject);
 
                         string strBODY = "";
                         strBODY += "<html><body>";
@@ -1849,15 +1844,15 @@ namespace PelvaDex
                         strBODY += "<br /><br /><br />";
                         string strHTM = "";
 
-                        if (msg.IsBodyHtml)
+                        if (message.IsBodyHtml)
                         {
                             // strBODY is appended as well, so strHTM and strBODY hold the same
                             // text afterwards.
-                            strHTM = strBODY += msg.HtmlBody.Replace("<body>", "") + "</html>";
+                            strHTM = strBODY += message.HtmlBody.Replace("<body>", "") + "</html>";
                         }
                         else
                         {
-                            strHTM = strBODY += msg.Body + "</body></html>";
+                            strHTM = strBODY += message.Body + "</body></html>";
                         }
                         // CRLF becomes <br /> across the whole page, including inside HTML bodies.
                         strHTM = strHTM.Replace("\r\n", "<br />");
@@ -2102,17 +2097,14 @@ namespace PelvaDex
                     doc.PreserveWhitespace = true;
 
                     Encoding encoding = Encoding.UTF8;
-                    {
-                        settings.Indent = true;
-                        settings.Encoding = encoding;
-                    }
+                    settings.Indent = true;
+                    settings.Encoding = encoding;
 
                     string sTransformFile = Path.Combine(Path.GetDirectoryName(Uri.UnescapeDataString(new UriBuilder(Assembly.GetExecutingAssembly().Location).Path)), @"CraneUBL\CraneUBL2UN380Invoice-html-NL.xsl");
                     using (StringReader sr = new StringReader(doc.InnerXml))
                     {
                         using (XmlReader xr = XmlReader.Create(sr))
                         {
-                            xslt = new XslCompiledTransform();
                             xslt.Load(sTransformFile);
                             using (StringWriter sw = new StringWriter())
                             {
@@ -2236,11 +2228,9 @@ namespace PelvaDex
                 // type goes straight to the script class.
                 case Settings.ConversionFormats.SCRIPT:
                     {
-                        string dest1 = "";
                         if (result != SupportedFileFormats.PDF)
                         {
-                            dest1 = ProcessScript(settings.ActiveSettings, sFileName, docProcess);
-                            dest.Add(dest1);
+                            dest.Add(ProcessScript(settings.ActiveSettings, sFileName, docProcess));
                         }
                         else
                         {
@@ -2460,25 +2450,17 @@ namespace PelvaDex
             item.CancellationToken = ct;
             item.Batch = new SCProcess();
             item.Batch.Initialize(docProcess);
-            try
-            {
-                string destFile = Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + "_sc" + Path.GetExtension(sFileName));
+            string destFile = Path.Combine(Path.GetDirectoryName(sFileName), Path.GetFileNameWithoutExtension(sFileName) + "_sc" + Path.GetExtension(sFileName));
 
-
-                // The script writes to "<name>_sc<ext>" and returns the extension it actually
-                // produced, with or without a dot. For example "a.tif" with a script returning
-                // "pdf" gives "a_sc.pdf".
-                string s = item.ConvertFile(sFileName, destFile);
-                if (!s.StartsWith("."))
-                {
-                    s = "." + s;
-                }
-                return Path.ChangeExtension(destFile, s);
-            }
-            catch (Exception ex)
+            // The script writes to "<name>_sc<ext>" and returns the extension it actually
+            // produced, with or without a dot. For example "a.tif" with a script returning
+            // "pdf" gives "a_sc.pdf".
+            string s = item.ConvertFile(sFileName, destFile);
+            if (!s.StartsWith("."))
             {
-                throw;
+                s = "." + s;
             }
+            return Path.ChangeExtension(destFile, s);
         }
 
         /// <summary>

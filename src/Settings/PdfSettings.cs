@@ -19,7 +19,7 @@ namespace PelvaDex.Settings
         {
             get
             {
-                if ((object)ImageCleanupSettingsPdf != null)
+                if (ImageCleanupSettingsPdf != null)
                     return ImageCleanupSettingsPdf;
 
                 return base.ImageCleanupSettings;

@@ -113,13 +113,4 @@ namespace Aspose.Email
         public string CssStyles { get; set; } = "";
         public bool CheckBodyContentEncoding { get; set; }
     }
-
-    public class LoadOptions
-    {
-        public Encoding PrefferedTextEncoding { get; set; }
-    }
-
-    public class MsgLoadOptions : LoadOptions
-    {
-    }
 }
