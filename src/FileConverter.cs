@@ -101,17 +101,17 @@ namespace PelvaDex
                                 // result object. The other values are assigned directly.
                                 newMedia.AddRange(ConvertFile(m, docProcess, conv, doc).Select(p =>
                                 {
-                                    Medium ne = new Medium(p);
-                                    ne.OcrResults = ObjectCopier.Clone(m.OcrResults);
-                                    ne.ValidationPages = m.ValidationPages;
-                                    ne.IsGenerated = m.IsGenerated;
-                                    ne.IsForceHighQualityValidationImages = m.IsForceHighQualityValidationImages;
-                                    ne.IsPreventPdfGeneration = m.IsPreventPdfGeneration;
-                                    ne.IsForceStandardTextExtraction = m.IsForceStandardTextExtraction;
-                                    ne.OcrResultsExportFile = m.OcrResultsExportFile;
-                                    ne.PageCount = m.PageCount;
-                                    ne.removedPages = m.RemovedPages;
-                                    return ne;
+                                    Medium newMedium = new Medium(p);
+                                    newMedium.OcrResults = ObjectCopier.Clone(m.OcrResults);
+                                    newMedium.ValidationPages = m.ValidationPages;
+                                    newMedium.IsGenerated = m.IsGenerated;
+                                    newMedium.IsForceHighQualityValidationImages = m.IsForceHighQualityValidationImages;
+                                    newMedium.IsPreventPdfGeneration = m.IsPreventPdfGeneration;
+                                    newMedium.IsForceStandardTextExtraction = m.IsForceStandardTextExtraction;
+                                    newMedium.OcrResultsExportFile = m.OcrResultsExportFile;
+                                    newMedium.PageCount = m.PageCount;
+                                    newMedium.removedPages = m.RemovedPages;
+                                    return newMedium;
                                 }).ToList());
                             }
                             catch (EmptyDocumentException ex)
@@ -628,7 +628,6 @@ namespace PelvaDex
                         }
                     }
 
-                    int iSheetAmount = workbook.Worksheets.Count;
                     // visibleSheets stores the names of the originally visible sheets, delimited
                     // as "||a||b||". Lookups wrap a name in the delimiters, so "a" does not match
                     // "ab". If a sheet name itself contains "||", the match can break.
@@ -1083,7 +1082,6 @@ namespace PelvaDex
                             {
                             }
 
-                            List<string> sTempFiles = new List<string>();
                             // One JPEG per page, named with a one-based page suffix. For example
                             // "a_c.jpg" gives "a_c_1.jpg", "a_c_2.jpg".
                             for (int i = 1; i <= doc.Pages.Count; i++)
@@ -1103,7 +1101,6 @@ namespace PelvaDex
                                     {
                                         progress.Report(new ProgressMessage("Converting " + Path.GetFileName(srcFile) + " to " + Path.GetFileName(sDest + ".temp"), processId, ProgressTypes.Conversion));
                                         jpegDevice.Process(doc.Pages[i], stream);
-                                        sTempFiles.Add(sDest);
                                     }
                                     stream.Close();
                                 }

@@ -54,7 +54,6 @@ namespace PelvaDex
 
             foreach (var slide in p.Slides)
             {
-                StringBuilder sb = new StringBuilder();
                 var allTextBoxes = SlideUtil.GetAllTextBoxes(slide);
 
                 foreach (var tf in allTextBoxes)
