@@ -2,7 +2,6 @@ using Aspose.Slides;
 using Aspose.Slides.Util;
 using System;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace PelvaDex
